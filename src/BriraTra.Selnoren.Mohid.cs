@@ -1,8 +1,8 @@
-using FendaVia.Em2s;
-using FendaVia.Em2s.TimeSeries;
-using FendaVia.Influx.Configuration;
-using FendaVia.Influx.Execution;
-using FendaVia.Influx.Spatial;
+using OndeoSystems.Em2s;
+using OndeoSystems.Em2s.TimeSeries;
+using OndeoSystems.Influx.Configuration;
+using OndeoSystems.Influx.Execution;
+using OndeoSystems.Influx.Spatial;
 using   BriraTra.Selnoren.Mohid.Configuration;
 using BriraTra.Selnoren.Mohid.Execution;
 using   BriraTra.Selnoren.Mohid.Hdf;

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 
-using FendaVia.Em2s;
+using OndeoSystems.Em2s;
 
 namespace BriraTra.Selnoren.Mohid
 {

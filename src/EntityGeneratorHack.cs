@@ -1,7 +1,7 @@
 using System.Runtime.Serialization;
 
-using FendaVia.Em2s;
-using FendaVia.Influx;
+using OndeoSystems.Em2s;
+using OndeoSystems.Influx;
 
 using BriraTra.Selnoren.Mohid.Execution;
 

@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
-using FendaVia.Em2s;
-using FendaVia.Em2s.Configuration;
-using FendaVia.Influx;
-using FendaVia.Influx.Entities;
-using FendaVia.Influx.Execution;
+using OndeoSystems.Em2s;
+using OndeoSystems.Em2s.Configuration;
+using OndeoSystems.Influx;
+using OndeoSystems.Influx.Entities;
+using OndeoSystems.Influx.Execution;
 
 namespace BriraTra.Selnoren.Mohid
 {

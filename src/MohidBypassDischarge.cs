@@ -1,7 +1,7 @@
 using System.Runtime.Serialization;
-using FendaVia.Em2s;
-using FendaVia.Em2s.Configuration;
-using FendaVia.Influx;
+using OndeoSystems.Em2s;
+using OndeoSystems.Em2s.Configuration;
+using OndeoSystems.Influx;
 
 namespace BriraTra.Selnoren.Mohid
 {

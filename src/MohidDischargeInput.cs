@@ -1,9 +1,9 @@
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
-using FendaVia.Em2s;
-using FendaVia.Em2s.Configuration;
-using FendaVia.Em2s.TimeSeries;
-using FendaVia.Influx.Entities;
+using OndeoSystems.Em2s;
+using OndeoSystems.Em2s.Configuration;
+using OndeoSystems.Em2s.TimeSeries;
+using OndeoSystems.Influx.Entities;
 
 namespace BriraTra.Selnoren.Mohid
 {

@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
-using FendaVia.Em2s;
-using FendaVia.Em2s.Configuration;
+using OndeoSystems.Em2s;
+using OndeoSystems.Em2s.Configuration;
 
 namespace BriraTra.Selnoren.Mohid
 {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 using OndeoSystems.Em2s;
 using OndeoSystems.Em2s.Configuration;
@@ -180,7 +181,7 @@ namespace BriraTra.Selnoren.Mohid
 
             // IsEmbeddedLagragian selects the embedded Lagrangian run; otherwise the classic
             // single run is used.
-            var modelType = mohidModelLagrangian.IsEmbeddedLagragian ? MohidModelType.Lagrangian : MohidModelType.LagrangianSingleClassic;
+            var modelType = mohidModelLagrangian.IsEmbeddedLagragian ? MohidModelType.EmbeddedLagrangian : MohidModelType.StandaloneLagrangian;
 
             // Create task.
             var task = new MohidTask(model, mohidDomains, frequency, modelType, modelExecutionRepository);

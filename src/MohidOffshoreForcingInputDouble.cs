@@ -14,7 +14,7 @@ namespace BriraTra.Selnoren.Mohid
   /// Offshore boundary forcing for one scalar, taken from a spatial time series when one is
   /// referenced, with DefaultValue as the configured fallback.
   /// </summary>
-  [DataContract(Namespace = MohidConstants.ContractNamespace)]
+  [DataContract(Namespace = Consts.DataContractNamespace)]
   [LocalizableDisplayName(typeof(MohidResources), nameof(MohidResources.MohidOffshoreForcingInputDouble))]
   public class MohidOffshoreForcingInputDouble : IContextualValidatableObject
   {

@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 
 namespace BriraTra.Selnoren.Mohid
 {
-  [DataContract(Namespace = MohidConstants.ContractNamespace)]
+  [DataContract(Namespace = Consts.DataContractNamespace)]
   [LocalizableDisplayName(typeof(MohidResources), nameof(MohidResources.MohidOffshoreInputs))]
   public class MohidOffshoreInputs
   {

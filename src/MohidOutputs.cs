@@ -9,7 +9,7 @@ namespace BriraTra.Selnoren.Mohid
   /// <summary>
   /// Configuration of output flags and time step
   /// </summary>
-  [DataContract(Namespace = MohidConstants.ContractNamespace)]
+  [DataContract(Namespace = Consts.DataContractNamespace)]
   [LocalizableDisplayName(typeof(MohidResources), nameof(MohidResources.MohidOutputs))]
   public class MohidOutputs
   {

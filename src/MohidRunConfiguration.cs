@@ -10,7 +10,7 @@ namespace BriraTra.Selnoren.Mohid
   /// <summary>
   /// This class contains run related configuration.
   /// </summary>
-  [DataContract(Namespace = MohidConstants.ContractNamespace)]
+  [DataContract(Namespace = Consts.DataContractNamespace)]
 [LocalizableDisplayName(typeof(MohidResources), nameof(MohidResources.MohidRunConfiguration))]
   public class MohidRunConfiguration
   {

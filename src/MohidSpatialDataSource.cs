@@ -9,7 +9,7 @@ namespace BriraTra.Selnoren.Mohid
   /// <summary>
   /// Spatial data source that selects model results by result type and variable.
   /// </summary>
-  [DataContract(Namespace = MohidConstants.ContractNamespace)]
+  [DataContract(Namespace = Consts.DataContractNamespace)]
   [LocalizableDisplayName(typeof(MohidResources), nameof(MohidResources.MohidSpatialDataSource))]
   public class MohidSpatialDataSource : ModelSpatialDataSource
   {

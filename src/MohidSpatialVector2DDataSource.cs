@@ -10,7 +10,7 @@ namespace BriraTra.Selnoren.Mohid
   /// <summary>
   /// Vector counterpart of MohidSpatialDataSource, taking SpatialVector2DField values.
   /// </summary>
-  [DataContract(Namespace = MohidConstants.ContractNamespace)]
+  [DataContract(Namespace = Consts.DataContractNamespace)]
   [LocalizableDisplayName(typeof(MohidResources), nameof(MohidResources.MohidSpatialDataSource))]
   public class MohidSpatialVector2DDataSource : ModelDataSource<SpatialVector2DField>
   {

@@ -7,7 +7,7 @@ namespace BriraTra.Selnoren.Mohid
   /// <summary>
   /// Configuration of a time series output point
   /// </summary>
-  [DataContract(Namespace = MohidConstants.ContractNamespace)]
+  [DataContract(Namespace = Consts.DataContractNamespace)]
   [LocalizableDisplayName(typeof(MohidResources), nameof(MohidResources.MohidTimeSeriesOutput))]
   public class MohidTimeSeriesOutput
   {

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 
 namespace BriraTra.Selnoren.Mohid
 {
-  [DataContract(Namespace = MohidConstants.ContractNamespace)]
+  [DataContract(Namespace = Consts.DataContractNamespace)]
   [LocalizableDisplayName(typeof(MohidResources), nameof(MohidResources.MohidWaterProperties))]
   public class MohidWaterProperties
   {

@@ -7,7 +7,7 @@ namespace BriraTra.Selnoren.Mohid
   /// <summary>
   /// Configuration of a modelled water property
   /// </summary>
-  [DataContract(Namespace = MohidConstants.ContractNamespace)]
+  [DataContract(Namespace = Consts.DataContractNamespace)]
   [LocalizableDisplayName(typeof(MohidResources), nameof(MohidResources.MohidWaterProperty))]
   public class MohidWaterProperty
   {
@@ -60,7 +60,7 @@ namespace BriraTra.Selnoren.Mohid
     #endregion Properties
   }
 
-  [DataContract(Namespace = MohidConstants.ContractNamespace)]
+  [DataContract(Namespace = Consts.DataContractNamespace)]
   public class MohidWaterPropertyT90 : MohidWaterProperty
   {
     public MohidWaterPropertyT90(string name, MohidVariableType variableType) : base(name, variableType)

@@ -1,5 +1,5 @@
-using FendaVia.Em2s.TimeSeries;
-using FendaVia.Influx.Entities;
+using OndeoSystems.Em2s.TimeSeries;
+using OndeoSystems.Influx.Entities;
 using   BriraTra.Selnoren.Mohid.Configuration;
 using BriraTra.Selnoren.Mohid.Execution;
 using   BriraTra.Selnoren.Mohid.Hdf;

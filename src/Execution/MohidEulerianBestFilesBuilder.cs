@@ -1,8 +1,8 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics;
-using FendaVia.Em2s.TimeSeries;
-using FendaVia.Influx.Execution;
-using FendaVia.Em2s;
+using OndeoSystems.Em2s.TimeSeries;
+using OndeoSystems.Influx.Execution;
+using OndeoSystems.Em2s;
 
 namespace BriraTra.Selnoren.Mohid.Execution;
 

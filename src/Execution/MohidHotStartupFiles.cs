@@ -1,5 +1,5 @@
 using BriraTra.Selnoren.Mohid.Project;
-using FendaVia.Em2s;
+using OndeoSystems.Em2s;
 
 namespace BriraTra.Selnoren.Mohid.Execution;
 

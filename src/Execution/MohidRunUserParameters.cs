@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using FendaVia.Influx.Execution.TasksManagement;
+using OndeoSystems.Influx.Execution.TasksManagement;
 namespace BriraTra.Selnoren.Mohid.Execution
 {
     /// <summary>

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using FendaVia.Em2s;
-using FendaVia.Influx;
-using FendaVia.Influx.Entities;
-using FendaVia.Influx.Execution;
-using FendaVia.Influx.Execution.TasksManagement;
+using OndeoSystems.Em2s;
+using OndeoSystems.Influx;
+using OndeoSystems.Influx.Entities;
+using OndeoSystems.Influx.Execution;
+using OndeoSystems.Influx.Execution.TasksManagement;
 using BriraTra.Selnoren.Mohid.Project;
 namespace BriraTra.Selnoren.Mohid.Execution
 {

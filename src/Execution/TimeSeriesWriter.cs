@@ -1,9 +1,9 @@
-using FendaVia.Em2s;
-using FendaVia.Em2s.TimeSeries;
-using FendaVia.Influx;
-using FendaVia.Influx.Entities;
-using FendaVia.Influx.Execution;
-using FendaVia.Influx.Spatial;
+using OndeoSystems.Em2s;
+using OndeoSystems.Em2s.TimeSeries;
+using OndeoSystems.Influx;
+using OndeoSystems.Influx.Entities;
+using OndeoSystems.Influx.Execution;
+using OndeoSystems.Influx.Spatial;
 using BriraTra.Selnoren.Mohid.Hdf;
 using BriraTra.Selnoren.Mohid.Project;
 using System;

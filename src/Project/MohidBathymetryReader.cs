@@ -4,8 +4,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using RallavikSystems.Em2s;
-using RallavikSystems.Influx.Spatial;
+using OndeoSystems.Em2s;
+using OndeoSystems.Influx.Spatial;
 
 namespace BriraTra.Selnoren.Mohid.Project
 {

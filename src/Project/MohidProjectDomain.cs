@@ -5,8 +5,8 @@ namespace BriraTra.Selnoren.Mohid.Project
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
-    using FendaVia.Em2s;
-    using FendaVia.Influx;
+    using OndeoSystems.Em2s;
+    using OndeoSystems.Influx;
 
     /// <summary>
     /// A domain of a Mohid project with its modules, discharges and properties

@@ -2,7 +2,7 @@ namespace BriraTra.Selnoren.Mohid.Project
 {
     using System;
     using System.Diagnostics;
-    using FendaVia.Em2s;
+    using OndeoSystems.Em2s;
 
     /// <summary>
     /// A mohid module in a domain

@@ -2,7 +2,7 @@ namespace BriraTra.Selnoren.Mohid.Project
 {
     using System;
     using System.Linq;
-    using FendaVia.Em2s;
+    using OndeoSystems.Em2s;
 
     /// <summary>
     /// Keep all the domain Mohid Properties
