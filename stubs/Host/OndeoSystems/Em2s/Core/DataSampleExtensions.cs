@@ -1,0 +1,12 @@
+// Plain stand-in of the forecasting platform.
+using OndeoSystems.Em2s.TimeSeries;
+
+namespace OndeoSystems.Em2s.Core
+{
+    /// <summary>Checks on data samples.</summary>
+    public static class DataSampleExtensions
+    {
+        /// <summary>True when the sample holds a number (not NaN).</summary>
+        public static bool IsValidAndNotMissing(this DataSample<double> sample) => !double.IsNaN(sample.Value);
+    }
+}
