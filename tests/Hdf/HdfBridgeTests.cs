@@ -3,6 +3,7 @@ using Microsoft.Extensions.Configuration;
 using OndeoSystems.Em2s;
 using OndeoSystems.Em2s.TimeSeries;
 using OndeoSystems.Influx;
+using PureHDF;
 using Xunit;
 
 namespace BriraTra.Selnoren.Mohid.Tests.Hdf
@@ -100,6 +101,36 @@ namespace BriraTra.Selnoren.Mohid.Tests.Hdf
         }
 
         [Fact]
+        public void ReaderTakesTopLayerOfModelResults()
+        {
+            // As the water model writes its results: 3D water points and velocities, 2 layers of
+            // 1 row x 2 columns, the surface last.
+            string fileName = Path.Combine(folder, "Hydrodynamic.hdf5");
+            new H5File
+            {
+                ["Time"] = new H5Group { ["Time_00001"] = new double[] { 2024, 3, 1, 6, 0, 0 } },
+                ["Grid"] = new H5Group
+                {
+                    ["ConnectionX"] = new double[,] { { 0, 1, 2 }, { 0, 1, 2 } },
+                    ["ConnectionY"] = new double[,] { { 5, 5, 5 }, { 6, 6, 6 } },
+                    ["WaterPoints3D"] = new int[,,] { { { 1, 1 } }, { { 1, 0 } } }
+                },
+                ["Results"] = new H5Group { ["velocity U"] = new H5Group { ["velocity U_00001"] = new float[,,] { { { 0.25f, 0.5f } }, { { 1.5f, 2f } } } } }
+            }.Write(fileName);
+
+            using var reader = InitializeEnvironment().CreateModidHdfReader(fileName);
+            var waterPoints = reader.DataSets.Single(d => d.Name == "WaterPoints3D");
+            Assert.Equal((3, 2, 1, 2), (waterPoints.DimensionsCount, waterPoints.Dimension0Size, waterPoints.Dimension1Size, waterPoints.Dimension2Size));
+            Assert.Equal(new int[,,] { { { 1, 1 } }, { { 1, 0 } } }, reader.GetInt3DValues(waterPoints));
+            Assert.Equal(new float[,,] { { { 0.25f, 0.5f } }, { { 1.5f, 2f } } }, reader.GetFloat3DValues(reader.DataSets.Single(d => d.Name == "velocity U_00001")));
+
+            var sample = Assert.Single(reader.GetSpatialDataSamples("velocity U", true));
+            Assert.Equal(new DateTime(2024, 3, 1, 6, 0, 0), sample.Time);
+            Assert.Equal(new double?[,] { { 1.5, null } }, sample.Value.Values);
+            Assert.Equal((1, 2), (sample.Value.Grid.Rows, sample.Value.Grid.Columns));
+        }
+
+        [Fact]
         public void MissingRuntimeFileThrows()
         {
             string runtimeFile = Path.Combine(InfluxEnvironment.ExecutingDirectory, "zlib.dll");
@@ -117,7 +148,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Hdf
 
         private static IHdfFactory InitializeEnvironment()
         {
-            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
             {
                 ["Mohid:HdfBridge"] = "BriraTra.Selnoren.Mohid.Hdf5.dll",
                 ["Mohid:MpiDomainConsolidationExecutable"] = "MohidDDC"
