@@ -251,7 +251,7 @@ namespace BriraTra.Selnoren.Mohid.Project
 
 namespace BriraTra.Selnoren.Mohid.Configuration
 {
-    public interface IMohidImportService
+    public interface IMohidImportService : IImportService
     {
         void Update(IConfigurationImportContext context, Guid entityTargetId, byte[] fileContent);
     }

@@ -171,7 +171,7 @@ namespace BriraTra.Selnoren.Mohid.Project
 
             if (!innerFolders.Contains(MohidProject.GeneralDataFolder))
             {
-                throw new InvalidDataException(ProjectResources.MissingFolderGeneralData);
+                throw new InvalidDataException(ProjectResources.MissingFolderGeneralData.FormatCurrentCulture(MohidProject.GeneralDataFolder));
             }
             if (innerFolders.Contains(MohidProject.LagrangianFolder))
             {

@@ -34,5 +34,14 @@ namespace OndeoSystems.Influx
         }
 
         public void Delete(EntityBase entity) => entities.RemoveAll(e => e.Id == entity.Id);
+
+        /// <summary>Runs the save step of each stored entity, as the platform does when the configuration is saved.</summary>
+        public void SaveChanges()
+        {
+            foreach (var entity in entities.OfType<InfluxEntity>().ToList())
+            {
+                entity.SaveInfluxEntity(this);
+            }
+        }
     }
 }

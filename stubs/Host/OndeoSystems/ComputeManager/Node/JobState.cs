@@ -6,8 +6,14 @@ namespace OndeoSystems.ComputeManager.Node
     {
         Queued,
         Running,
+
+        /// <summary>The program ended with exit code 0.</summary>
         Finished,
+
+        /// <summary>The program ended with another exit code, or was stopped past its maximum executing delay.</summary>
         Failed,
+
+        /// <summary>The job was stopped on request.</summary>
         Cancelled
     }
 }

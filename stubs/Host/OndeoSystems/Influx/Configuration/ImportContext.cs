@@ -26,10 +26,10 @@ namespace OndeoSystems.Influx.Configuration
 
         public void AddEntity(EntityBase entity) => added.Add(entity);
 
-        /// <summary>Records an update of an entity that was not added by this import.</summary>
+        /// <summary>Records an update of an entity that was not added or deleted by this import.</summary>
         public void UpdateEntity(EntityBase entity)
         {
-            if (!added.Contains(entity) && !updated.Contains(entity))
+            if (!added.Contains(entity) && !updated.Contains(entity) && !deleted.Contains(entity.Id))
             {
                 updated.Add(entity);
             }

@@ -36,13 +36,44 @@ namespace OndeoSystems.Influx.Entities
         public SpatialGrid GetSpatialGrid() =>
             InputCollection.Select(i => i.TimeSeries).OfType<SpatialTimeSeries>().FirstOrDefault()?.SpatialGrid;
 
-        /// <summary>Sampling of the inputs; specified later.</summary>
-        public DataSample<double>[] GetScalarDataSamples(ModelInputDataQuery query) => throw new NotImplementedException();
+        /// <summary>
+        /// Samples the scalar series given over the query's window (linearly between samples when
+        /// <see cref="InterpolationType"/> is linear); the default value when none is given.
+        /// </summary>
+        public DataSample<double>[] GetScalarDataSamples(ModelInputDataQuery query) =>
+            ModelInputSampling.Sample(InputCollection.Select(i => i.TimeSeries).OfType<DataTimeSeries<double>>().ToList(), DefaultValue, query,
+                                      InterpolationType == ModelInputInterpolation.Linear ? (a, b, f) => a + (b - a) * f : null);
 
-        /// <summary>Sampling of the inputs, named for messages; specified later.</summary>
-        public DataSample<double>[] GetScalarDataSamples(ModelInputDataQuery query, string name) => throw new NotImplementedException();
+        /// <summary>As <see cref="GetScalarDataSamples(ModelInputDataQuery)"/>; the name is for messages.</summary>
+        public DataSample<double>[] GetScalarDataSamples(ModelInputDataQuery query, string name) => GetScalarDataSamples(query);
 
-        /// <summary>Sampling of the inputs; specified later.</summary>
-        public DataSample<SpatialField>[] GetSpatialDataSamples(ModelInputDataQuery query) => throw new NotImplementedException();
+        /// <summary>
+        /// Samples the spatial series given over the query's window, cells without a value taking
+        /// the default value when <see cref="ReplaceGridNullValuesByDefault"/>; none when no spatial
+        /// series is given.
+        /// </summary>
+        public DataSample<SpatialField>[] GetSpatialDataSamples(ModelInputDataQuery query)
+        {
+            var series = InputCollection.Select(i => i.TimeSeries).OfType<SpatialTimeSeries>().ToList<DataTimeSeries<SpatialField>>();
+            var samples = series.Count == 0 ? [] : ModelInputSampling.Sample<SpatialField>(series, null!, query);
+            if (!ReplaceGridNullValuesByDefault)
+            {
+                return samples;
+            }
+
+            return samples.Select(s =>
+            {
+                var values = (double?[,])s.Value.Values.Clone();
+                for (int row = 0; row < values.GetLength(0); row++)
+                {
+                    for (int column = 0; column < values.GetLength(1); column++)
+                    {
+                        values[row, column] ??= DefaultValue;
+                    }
+                }
+
+                return new DataSample<SpatialField>(s.Time, new SpatialField(s.Value.Grid, values));
+            }).ToArray();
+        }
     }
 }

@@ -38,13 +38,46 @@ namespace OndeoSystems.Influx.Entities
         public SpatialGrid GetSpatialGrid() =>
             Inputs.Select(i => i.TimeSeries).OfType<SpatialVector2DTimeSeries>().FirstOrDefault()?.SpatialGrid;
 
-        /// <summary>Sampling of the inputs; specified later.</summary>
-        public DataSample<Vector2D>[] GetScalarDataSamples(ModelInputDataQuery query) => throw new NotImplementedException();
+        /// <summary>
+        /// Samples the vector series given over the query's window (linearly between samples when
+        /// <see cref="InterpolationType"/> is linear); the default value when none is given.
+        /// </summary>
+        public DataSample<Vector2D>[] GetScalarDataSamples(ModelInputDataQuery query) =>
+            ModelInputSampling.Sample(Inputs.Select(i => i.TimeSeries).OfType<DataTimeSeries<Vector2D>>().ToList(), DefaultValue, query,
+                                      InterpolationType == ModelInputInterpolation.Linear
+                                          ? (a, b, f) => new Vector2D(a.X + (b.X - a.X) * f, a.Y + (b.Y - a.Y) * f)
+                                          : null);
 
-        /// <summary>Sampling of the inputs, named for messages; specified later.</summary>
-        public DataSample<Vector2D>[] GetScalarDataSamples(ModelInputDataQuery query, string name) => throw new NotImplementedException();
+        /// <summary>As <see cref="GetScalarDataSamples(ModelInputDataQuery)"/>; the name is for messages.</summary>
+        public DataSample<Vector2D>[] GetScalarDataSamples(ModelInputDataQuery query, string name) => GetScalarDataSamples(query);
 
-        /// <summary>Sampling of the inputs; specified later.</summary>
-        public DataSample<SpatialVector2DField>[] GetSpatialDataSamples(ModelInputDataQuery query) => throw new NotImplementedException();
+        /// <summary>
+        /// Samples the spatial series given over the query's window, cells without a value taking
+        /// the default value when <see cref="ReplaceGridNullValuesByDefaultValue"/>; none when no
+        /// spatial series is given.
+        /// </summary>
+        public DataSample<SpatialVector2DField>[] GetSpatialDataSamples(ModelInputDataQuery query)
+        {
+            var series = Inputs.Select(i => i.TimeSeries).OfType<SpatialVector2DTimeSeries>().ToList<DataTimeSeries<SpatialVector2DField>>();
+            var samples = series.Count == 0 ? [] : ModelInputSampling.Sample<SpatialVector2DField>(series, null!, query);
+            if (!ReplaceGridNullValuesByDefaultValue)
+            {
+                return samples;
+            }
+
+            return samples.Select(s =>
+            {
+                var values = (Vector2D?[,])s.Value.Values.Clone();
+                for (int row = 0; row < values.GetLength(0); row++)
+                {
+                    for (int column = 0; column < values.GetLength(1); column++)
+                    {
+                        values[row, column] ??= DefaultValue;
+                    }
+                }
+
+                return new DataSample<SpatialVector2DField>(s.Time, new SpatialVector2DField(s.Value.Grid, values));
+            }).ToArray();
+        }
     }
 }

@@ -1,0 +1,152 @@
+using BriraTra.Selnoren.Mohid.Execution;
+using BriraTra.Selnoren.Mohid.Project;
+using OndeoSystems.Em2s.TimeSeries;
+using OndeoSystems.Influx.Execution;
+using Xunit;
+
+namespace BriraTra.Selnoren.Mohid.Tests.Execution
+{
+    /// <summary>Scheduled Eulerian runs of the sample model through the compute-node and water-model stand-ins.</summary>
+    [Collection(TestHost.Collection)]
+    public sealed class EulerianRunTests
+    {
+        private static readonly DateTime SecondTime = RunHost.FirstTime.AddHours(12);
+
+        [Fact]
+        public void ScheduledRunEndsSuccessfulWithSeriesFilledAndRunDirectoryLaidOut()
+        {
+            using var host = new RunHost();
+            string discharge = host.LinkFlowSeries(RunHost.FirstTime.AddHours(-8), 36);
+            host.RunFirst(RunHost.FirstTime);
+
+            var run = host.Run(SecondTime);
+
+            Assert.True(run.Success, run.Errors);
+            Assert.Equal(TimeSpan.FromHours(12), run.Hindcast);
+            var nomfich = new MohidDataFile(Path.Combine(run.RunDirectory, "Level1", "Level2", "exe", "Nomfich.dat")).Root;
+            Assert.Equal("../Level2/res/Hydrodynamic.hdf", nomfich.GetAttribute("OUT_DESF").StringValue);
+            Assert.Equal("../Level2/res/Waterproperties.fin", nomfich.GetAttribute("EUL_FIN").StringValue);
+            string flowFile = Path.Combine(run.RunDirectory, "InputData", $"DISCHARGE_{discharge}.dat");
+            Assert.Contains("<BeginTimeSerie>", File.ReadAllText(flowFile));
+            var discharges = new MohidDataFile(Path.Combine(run.RunDirectory, "Level1", "data", "Discharges_1.dat")).Root;
+            Assert.Equal($"../../InputData/DISCHARGE_{discharge}.dat", discharges.GetSectionUsingNameValueAttribute(discharge).GetAttribute("DATA_BASE_FILE").StringValue);
+
+            // 12 hours of hindcast and 12 of forecast at the hourly output interval.
+            foreach (var domain in host.Host.Domains)
+            {
+                var series = host.Host.Store.GetChildren<SpatialTimeSeries>(domain).Where(s => ((MohidSpatialDataSource)s.Source).ModelType == MohidResultType.Eulerian).ToList();
+                Assert.Equal(4, series.Count);
+                Assert.All(series, s => Assert.Equal(25, s.DataSamples.Count(d => d.Time >= RunHost.FirstTime)));
+                var salinity = series.Single(s => s.Name == host.Model.WaterProperties.Salinity.Name);
+                Assert.All(salinity.DataSamples, d => Assert.Contains(35.5, d.Value.Values.Cast<double?>()));
+                Assert.Equal(25, host.Host.Store.GetChildren<SpatialVector2DTimeSeries>(domain).Single().DataSamples.Count(d => d.Time >= RunHost.FirstTime));
+            }
+
+            Assert.Contains(host.Dispatchers.Dispatchers.Last().Computes, c => c.TimeOfForecast == SecondTime);
+            Assert.False(host.Model.FaultSamples.Last().Value);
+        }
+
+        [Fact]
+        public void SecondRunHotStartsFromTheFirst()
+        {
+            using var host = new RunHost();
+            var first = host.RunFirst(RunHost.FirstTime);
+
+            var second = host.Run(SecondTime);
+
+            Assert.True(first.Success, first.Errors);
+            Assert.True(second.Success, second.Errors);
+            Assert.Null(first.PreviousRunId);
+            Assert.Equal(first.Id, second.PreviousRunId);
+            foreach (var data in new[] { Path.Combine("Level1", "data"), Path.Combine("Level1", "Level2", "data") })
+            {
+                Assert.True(File.Exists(Path.Combine(second.RunDirectory, data, "Hydrodynamic.ini")));
+                Assert.True(File.Exists(Path.Combine(second.RunDirectory, data, "WaterProperties.ini5")));
+            }
+
+            var nomfich = new MohidDataFile(Path.Combine(second.RunDirectory, "Level1", "exe", "Nomfich.dat")).Root;
+            Assert.Equal("../data/Hydrodynamic.ini", nomfich.GetAttribute("IN_CNDI").StringValue);
+            Assert.Contains("hot start", File.ReadAllText(Path.Combine(second.RunDirectory, "Level1", "exe", "Error_and_Messages_1.log")));
+        }
+
+        [Fact]
+        public void RunWhoseLogIsNotSuccessfulIsRecordedAsFailed()
+        {
+            using var host = new RunHost();
+            // The flow series ends 3 hours into the run: the water model stops on it.
+            string discharge = host.LinkFlowSeries(RunHost.FirstTime.AddHours(-8), 3);
+
+            Assert.Throws<ApplicationException>(() => host.RunFirst(RunHost.FirstTime));
+
+            var run = host.Executions().Single();
+            Assert.False(run.Success);
+            Assert.NotNull(run.SystemEndTime);
+            Assert.Contains(ExecutionResources.MohidExecutionFailed, run.Errors);
+            Assert.Contains($"DISCHARGE_{discharge}.dat", run.Messages);
+            Assert.DoesNotContain("SUCCESSFUL : 1", File.ReadAllText(Path.Combine(run.RunDirectory, "Level1", "exe", "Error_and_Messages_1.log")));
+            Assert.True(host.Model.FaultSamples.Single().Value);
+        }
+
+        [Fact]
+        public void ModelComputeDependenciesWaitForAndFindADependencysSuccessfulRun()
+        {
+            using var host = new RunHost();
+            host.RunFirst(RunHost.FirstTime);
+            var upstream = new MohidModelEulerian { Name = "Upstream" };
+            host.Model.ModelComputeDependency.Enable = true;
+            host.Model.ModelComputeDependency.WaitingDelay = TimeSpan.FromSeconds(30);
+            host.Model.ModelComputeDependency.Models.Add(upstream);
+
+            // The upstream model's run ends a second after this run starts waiting.
+            var upstreamRun = System.Threading.Tasks.Task.Delay(1000).ContinueWith(_ =>
+            {
+                var execution = host.Repository.CreateNewModelExecution<MohidModelExecution>(upstream, "Upstream run", SecondTime);
+                execution.ExecutionEnd(true);
+                host.Repository.Save(execution);
+            });
+            var run = host.Run(SecondTime);
+
+            upstreamRun.Wait();
+            Assert.True(run.Success, run.Errors);
+        }
+
+        [Fact]
+        public void ModelComputeDependenciesThrowWhenTheDelayPassesUnlessToldToContinue()
+        {
+            using var host = new RunHost();
+            host.RunFirst(RunHost.FirstTime);
+            host.Model.ModelComputeDependency.Enable = true;
+            host.Model.ModelComputeDependency.WaitingDelay = TimeSpan.FromSeconds(1);
+            host.Model.ModelComputeDependency.Models.Add(new MohidModelEulerian { Name = "Upstream" });
+
+            var error = Assert.Throws<ApplicationException>(() => host.Run(SecondTime));
+            Assert.Equal(MohidResources.ExecutionCancelledNoDependenciesReached, error.Message);
+            Assert.False(host.Executions().Last().Success);
+
+            host.Model.ModelComputeDependency.ContinueExecutionIfDelayReached = true;
+            var run = host.Run(SecondTime);
+
+            Assert.True(run.Success, run.Errors);
+        }
+
+        [Fact]
+        public void HistoryOlderThanTheRetentionIsDeleted()
+        {
+            using var host = new RunHost();
+            var days = host.Model.RunHistoryRetentionDays;
+            foreach (var age in new[] { days + 1, days - 1 })
+            {
+                var execution = host.Repository.CreateNewModelExecution<MohidModelExecution>(host.Model, $"{age} days old", SecondTime.AddDays(-age));
+                execution.ExecutionEnd(true);
+                host.Repository.Save(execution);
+            }
+
+            // A start-up run with no open execution only trims the history.
+            var context = host.Context(SecondTime);
+            context.IsStartupTask = true;
+            host.Task.Execute(context);
+
+            Assert.Equal([$"{days - 1} days old"], host.Executions().Select(e => e.Name));
+        }
+    }
+}
