@@ -1,5 +1,5 @@
 // The host's part: loads the Mohid module the way the platform does and drives its jobs on the
-// platform stand-in (stubs/Host). Usage: dotnet run --project example -- <project folder or .zip>
+// platform stand-in (stubs/Host). Usage: dotnet run --project example -- <project folder or .zip> [--time <UTC time>]
 using System.IO.Compression;
 
 using Microsoft.Extensions.Configuration;
@@ -19,9 +19,9 @@ using Suez.Em2s.Runtime;
 using BriraTra.Selnoren.Mohid;
 using BriraTra.Selnoren.Mohid.Example;
 
-if (args.Length != 1)
+if (args.Length is not (1 or 3))
 {
-    Console.WriteLine("Usage: dotnet run --project example -- <water-model project folder or .zip>");
+    Console.WriteLine("Usage: dotnet run --project example -- <water-model project folder or .zip> [--time <UTC time of the first run>]");
     return 2;
 }
 
@@ -100,14 +100,16 @@ Print.Step("4. Start");
 var tasks = new TaskRegistrationService();
 var groups = new HierarchyGroupProvider();
 var hierarchies = new HierarchyService();
+var repository = new ModelExecutionRepository();
 var execution = new ExecutionApplicationModuleContext(store)
     .AddService<ITaskRegistrationService>(tasks)
     .AddService<IHierarchyGroupProvider>(groups)
     .AddService<IHierarchyService>(hierarchies)
-    .AddService<IModelExecutionRepository>(new ModelExecutionRepository());
+    .AddService<IModelExecutionRepository>(repository);
 module.Starting(execution);
 module.Started(execution);
 Print.Start(tasks, groups, hierarchies.Build(StandardHierarchies.System));
+EulerianRuns.Run(args, store, model, tasks, repository);
 return 0;
 
 // Zips the folder's contents (not the folder itself), as a user does before uploading a project.
