@@ -21,13 +21,19 @@ namespace BriraTra.Selnoren.Mohid.Example
         /// <summary>The forecast time of the first run unless "--time" gives one: a fixed past hour (UTC).</summary>
         private static readonly DateTime DefaultTime = new(2024, 3, 1, 12, 0, 0, DateTimeKind.Utc);
 
+        /// <summary>The forecast time of the first run: "--time" or the default.</summary>
+        public static DateTime FirstTime(string[] args)
+        {
+            int index = Array.IndexOf(args, "--time");
+            return index >= 0
+                ? DateTime.Parse(args[index + 1], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal)
+                : DefaultTime;
+        }
+
         public static void Run(string[] args, EntityStore store, MohidModelEulerian model, TaskRegistrationService tasks, IModelExecutionRepository repository)
         {
             Print.Step("5. Scheduled Eulerian runs");
-            int index = Array.IndexOf(args, "--time");
-            var time = index >= 0
-                ? DateTime.Parse(args[index + 1], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal)
-                : DefaultTime;
+            var time = FirstTime(args);
             // Run folders are numbered by execution; this repository is in memory, so earlier runs' folders go.
             string runs = Path.Combine(InfluxEnvironment.DataDirectory, "Mohid");
             if (Directory.Exists(runs))
@@ -55,13 +61,14 @@ namespace BriraTra.Selnoren.Mohid.Example
             // that): it runs with the task's default options, a cold start of all domains.
             var parameters = (MohidRunUserParameters)task.GetUserRunDefaultOptions();
             parameters.TimeOfForecast = time;
+            Forcing.Choose(parameters.Options);
             Execute(task, new InfluxTaskExecutionContext(time, repository, dispatchers, store) { Parameters = parameters },
                     $"Run at {time:yyyy-MM-dd HH:mm} UTC, the model's first: the task's default options", store, model, repository);
             Execute(task, new InfluxTaskExecutionContext(time.AddHours(12), repository, dispatchers, store),
                     $"Run at {time.AddHours(12):yyyy-MM-dd HH:mm} UTC, as the scheduler runs it", store, model, repository);
         }
 
-        private static void Execute(ITaskWithUserOptions task, InfluxTaskExecutionContext context, string title, EntityStore store, MohidModelEulerian model, IModelExecutionRepository repository)
+        internal static void Execute(ITaskWithUserOptions task, InfluxTaskExecutionContext context, string title, EntityStore store, MohidModelEulerian model, IModelExecutionRepository repository)
         {
             Console.WriteLine($"{Environment.NewLine}{title}");
             try
@@ -78,6 +85,7 @@ namespace BriraTra.Selnoren.Mohid.Example
                               + (run.PreviousRunId is int previous ? $"hot start from execution {previous}" : "cold start"));
             Console.WriteLine(run.Success ? $"  Successful (job {run.JobIdentifier} on {run.ExecutionMachine})" : $"  Failed: {run.Errors?.Split(Environment.NewLine)[0]}");
             Console.WriteLine($"  Files written under InputData: {string.Join(", ", Directory.GetFiles(Path.Combine(run.RunDirectory, "InputData")).Select(Path.GetFileName).Order(StringComparer.Ordinal))}");
+            Forcing.PrintRun(run);
 
             var from = run.ForecastTime - run.Hindcast;
             var to = run.ForecastTime + run.Forecast;

@@ -1,5 +1,5 @@
 // The host's part: loads the Mohid module the way the platform does and drives its jobs on the
-// platform stand-in (stubs/Host). Usage: dotnet run --project example -- <project folder or .zip> [--time <UTC time>]
+// platform stand-in (stubs/Host). Usage: dotnet run --project example -- <project folder or .zip> [--time <UTC time>] [--shutdown-during-run] [--lagrangian <particle project>]
 using System.IO.Compression;
 
 using Microsoft.Extensions.Configuration;
@@ -19,9 +19,12 @@ using Suez.Em2s.Runtime;
 using BriraTra.Selnoren.Mohid;
 using BriraTra.Selnoren.Mohid.Example;
 
+bool shutdownDuringRun = args.Contains("--shutdown-during-run");
+args = args.Where(a => a != "--shutdown-during-run").ToArray();
+args = LagrangianRuns.TakeProject(args, out string? lagrangianProject);
 if (args.Length is not (1 or 3))
 {
-    Console.WriteLine("Usage: dotnet run --project example -- <water-model project folder or .zip> [--time <UTC time of the first run>]");
+    Console.WriteLine("Usage: dotnet run --project example -- <water-model project folder or .zip> [--time <UTC time of the first run>] [--shutdown-during-run] [--lagrangian <particle project folder or .zip>]");
     return 2;
 }
 
@@ -29,6 +32,7 @@ if (args.Length is not (1 or 3))
 Print.Step("1. Load the module");
 var configuration = new ConfigurationBuilder().SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json").Build();
 InfluxEnvironment.DataDirectory = Path.Combine(AppContext.BaseDirectory, configuration["Influx:DataDirectory"]);
+InfluxEnvironment.NetShareDataDirectory = Path.Combine(AppContext.BaseDirectory, configuration["Influx:NetShareDataDirectory"]);
 Console.WriteLine($"Data folder: {InfluxEnvironment.DataDirectory}");
 Console.WriteLine($"Mohid settings: HdfBridge={configuration["Mohid:HdfBridge"]}, MpiDomainConsolidationExecutable={configuration["Mohid:MpiDomainConsolidationExecutable"]}, remote node port {configuration["Mohid:RemoteNodePort"]}");
 
@@ -109,7 +113,15 @@ var execution = new ExecutionApplicationModuleContext(store)
 module.Starting(execution);
 module.Started(execution);
 Print.Start(tasks, groups, hierarchies.Build(StandardHierarchies.System));
+Forcing.Set(store, model, EulerianRuns.FirstTime(args));
 EulerianRuns.Run(args, store, model, tasks, repository);
+await LagrangianRuns.Run(lagrangianProject, EulerianRuns.FirstTime(args), application, module, store, model, tasks, repository);
+ManualRun.Run(store, model, tasks, repository);
+if (shutdownDuringRun)
+{
+    Recovery.Run(store, model, tasks, repository);
+}
+
 return 0;
 
 // Zips the folder's contents (not the folder itself), as a user does before uploading a project.

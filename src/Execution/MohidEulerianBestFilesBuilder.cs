@@ -235,8 +235,8 @@ public class MohidEulerianBestFilesBuilder {
 
             var domainData = data[domain];
             using var outputFile = MohidEnvironment.HdfFactory.CreateModidHdfWriter(hdfFileName);
-            // Times come from the first stored variable in insertion order; they are unsorted and
-            // must match each variable's sample count.
+            // Times come from the first stored variable, in time order as each variable's samples
+            // are; they must match each variable's sample count.
             var times = domainData.GetTimes();
 
             outputFile.AppendTimes(times);
@@ -331,7 +331,7 @@ public class MohidEulerianBestFilesBuilder {
         public DateTime[] GetTimes() {
             // Throws if no variable was stored, such as when every property of a domain is
             // inactive.
-            var result = data.Values.First().Select(d => d.Time).ToArray();
+            var result = data.Values.First().Select(d => d.Time).Order().ToArray();
             return result;
         }
 

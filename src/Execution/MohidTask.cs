@@ -188,7 +188,7 @@ namespace BriraTra.Selnoren.Mohid.Execution
             // A name that no longer matches a model discharge is skipped.
             foreach (UserDischarge connetedDischarge in startInfo.Options.ConfiguredDischarges.Where(c => !c.OverrideDefaultSetting && c.IsEnabled).ToList())
             {
-                var baseDischarge = startInfo.Model.Discharges.FirstOrDefault(x => x.Name == connetedDischarge.Name);
+                var baseDischarge = startInfo.Model.Discharges.FirstOrDefault(x => x.Name == connetedDischarge.Name && x.IsLagrangian == IsLagrangian);
                 if (baseDischarge != null)
                     startInfo.ConfiguredDischarges.Add(baseDischarge);
             }

@@ -3,7 +3,8 @@
 // behind: the result HDF5 files, the final and restart files, Error_and_Messages_1.log and progress
 // lines on the standard output. Every value it writes comes from the files it was given: the fields
 // hold their initial values (from the data files, or from the initial files on a hot start) from
-// START to END.
+// START to END, but for an offshore water level forced on a domain (OffshoreForcing.cs). "--step-delay <ms>" (a compute-node profile's argument) waits that long at each
+// output step, so that a run can be caught while running.
 using System.Globalization;
 
 using BriraTra.Selnoren.Mohid.Hdf;
@@ -14,17 +15,25 @@ using OndeoSystems.Em2s.TimeSeries;
 
 namespace MohidWater
 {
-    internal static class Program
+    internal static partial class Program
     {
         private const string LogFileName = "Error_and_Messages_1.log";
         private static readonly IHdfFactory Hdf = new MohidHdfFactory();
 
-        private static int Main()
+        private static int Main(string[] args)
         {
+            int stepDelay = args.Length == 2 && args[0] == "--step-delay" ? int.Parse(args[1], CultureInfo.InvariantCulture) : 0;
             string rootExeDirectory = Directory.GetCurrentDirectory();
             var log = new List<string> { "Water model stand-in (no physics)" };
             try
             {
+                if (IsParticleRun(rootExeDirectory))
+                {
+                    RunParticles(rootExeDirectory, log);
+                    log.Add("SUCCESSFUL : 1");
+                    return 0;
+                }
+
                 var domains = ReadTree(rootExeDirectory).Select(d => new Domain(d.Name, d.ExeDirectory, rootExeDirectory)).ToList();
                 int steps = domains.Sum(d => d.OutputTimes.Length), done = 0;
                 foreach (var domain in domains)
@@ -37,6 +46,7 @@ namespace MohidWater
                     Console.WriteLine($"Domain {domain.Name}: results, final and restart files written");
                     foreach (var _ in domain.OutputTimes)
                     {
+                        Thread.Sleep(stepDelay);
                         Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "PROGRESS : {0:0.0}", ++done * 100.0 / steps));
                     }
                 }
@@ -185,15 +195,22 @@ namespace MohidWater
                     ["velocity modulus"] = Field(c => Math.Sqrt(Math.Pow(velocityU[c.Row, c.Column] ?? 0, 2) + Math.Pow(velocityV[c.Row, c.Column] ?? 0, 2)))
                 };
 
+                // A domain forced with an offshore water level takes it at each time, the final state at END.
+                var levelAt = nomfich.GetAttribute("ASSIMILA_DAT") != null && hydrodynamic.GetAttributeValue("BRWATERLEVEL", false)
+                    ? ReadOffshoreWaterLevel(PathOf("ASSIMILA_DAT"), Resolve, Grid, waterLevel) : null;
+                var levels = OutputTimes.Select(t => levelAt?.Invoke(t) ?? waterLevel).ToArray();
+                results["water level"] = levelAt?.Invoke(End) ?? waterLevel;
                 using (var writer = CreateWriter(PathOf("OUT_DESF") + "5", OutputTimes))
                 {
                     foreach (var result in results)
                     {
-                        writer.AppendResult(result.Key, Samples(OutputTimes, result.Value));
+                        writer.AppendResult(result.Key, result.Key == "water level"
+                            ? OutputTimes.Select((t, i) => new DataSample<SpatialField>(t, new SpatialField(Grid, levels[i]))).ToArray()
+                            : Samples(OutputTimes, result.Value));
                     }
 
                     // The surface node of each water column sits at minus the water level.
-                    writer.AppendVerticalNodeDepths(Samples(OutputTimes, Field(c => 0 - waterLevel[c.Row, c.Column] ?? 0)));
+                    writer.AppendVerticalNodeDepths(OutputTimes.Select((t, i) => new DataSample<SpatialField>(t, new SpatialField(Grid, Field(c => 0 - levels[i][c.Row, c.Column] ?? 0)))).ToArray());
                 }
 
                 WriteFinalFiles("OUT_FIN", "Hydrodynamic", ".fin", ReadInterval(hydrodynamic, "RESTART_FILE_OUTPUT_TIME"),

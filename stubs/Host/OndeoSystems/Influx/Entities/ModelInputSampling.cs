@@ -11,11 +11,18 @@ namespace OndeoSystems.Influx.Entities
         /// the series' own times for a zero time step, otherwise every time step from the start,
         /// each time taking the sample there, the line between its neighbours when
         /// <paramref name="interpolate"/> is given, or else the last sample before it within the
-        /// query's lookup period. With no series, the default value at the window's times.
+        /// query's lookup period; where none has a value, the default value when
+        /// <paramref name="useDefaultValue"/>, else no sample. With no series, the default value at
+        /// the window's times. Aggregating samples over each time step is not part of the stand-in.
         /// </summary>
-        public static DataSample<T>[] Sample<T>(IReadOnlyList<DataTimeSeries<T>> series, T defaultValue, ModelInputDataQuery query,
-                                                Func<T, T, double, T> interpolate = null)
+        public static DataSample<T>[] Sample<T>(IReadOnlyList<DataTimeSeries<T>> series, T defaultValue, bool useDefaultValue, ModelInputDataQuery query,
+                                                ModelInputAggregation aggregation, Func<T, T, double, T> interpolate = null)
         {
+            if (aggregation != ModelInputAggregation.None)
+            {
+                throw new NotImplementedException($"{aggregation} aggregation of model inputs");
+            }
+
             bool InWindow(DateTime time) => time >= query.StartTime && (time < query.EndTime || query.IncludeEndTime && time == query.EndTime);
 
             IEnumerable<DateTime> times = query.TimeStep > TimeSpan.Zero
@@ -28,13 +35,8 @@ namespace OndeoSystems.Influx.Entities
             var result = new List<DataSample<T>>();
             foreach (var time in times.Where(InWindow))
             {
-                if (series.Count == 0)
-                {
-                    result.Add(new DataSample<T>(time, defaultValue));
-                    continue;
-                }
-
-                var sample = series.Select(s => ValueAt(s.DataSamples.ToList(), time, query, interpolate)).FirstOrDefault(s => s != null);
+                var sample = series.Select(s => ValueAt(s.DataSamples.ToList(), time, query, interpolate)).FirstOrDefault(s => s != null)
+                             ?? (series.Count == 0 || useDefaultValue ? new DataSample<T>(time, defaultValue) : null);
                 if (sample != null)
                 {
                     result.Add(sample);

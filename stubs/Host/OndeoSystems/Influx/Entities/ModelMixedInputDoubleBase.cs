@@ -38,10 +38,11 @@ namespace OndeoSystems.Influx.Entities
 
         /// <summary>
         /// Samples the scalar series given over the query's window (linearly between samples when
-        /// <see cref="InterpolationType"/> is linear); the default value when none is given.
+        /// <see cref="InterpolationType"/> is linear); the default value when none is given, and where
+        /// they have no value when <see cref="UseDefaultvalue"/>.
         /// </summary>
         public DataSample<double>[] GetScalarDataSamples(ModelInputDataQuery query) =>
-            ModelInputSampling.Sample(InputCollection.Select(i => i.TimeSeries).OfType<DataTimeSeries<double>>().ToList(), DefaultValue, query,
+            ModelInputSampling.Sample(InputCollection.Select(i => i.TimeSeries).OfType<DataTimeSeries<double>>().ToList(), DefaultValue, UseDefaultvalue, query, Aggregation,
                                       InterpolationType == ModelInputInterpolation.Linear ? (a, b, f) => a + (b - a) * f : null);
 
         /// <summary>As <see cref="GetScalarDataSamples(ModelInputDataQuery)"/>; the name is for messages.</summary>
@@ -55,7 +56,7 @@ namespace OndeoSystems.Influx.Entities
         public DataSample<SpatialField>[] GetSpatialDataSamples(ModelInputDataQuery query)
         {
             var series = InputCollection.Select(i => i.TimeSeries).OfType<SpatialTimeSeries>().ToList<DataTimeSeries<SpatialField>>();
-            var samples = series.Count == 0 ? [] : ModelInputSampling.Sample<SpatialField>(series, null!, query);
+            var samples = series.Count == 0 ? [] : ModelInputSampling.Sample<SpatialField>(series, null!, false, query, Aggregation);
             if (!ReplaceGridNullValuesByDefault)
             {
                 return samples;

@@ -40,10 +40,11 @@ namespace OndeoSystems.Influx.Entities
 
         /// <summary>
         /// Samples the vector series given over the query's window (linearly between samples when
-        /// <see cref="InterpolationType"/> is linear); the default value when none is given.
+        /// <see cref="InterpolationType"/> is linear); the default value when none is given, and where
+        /// they have no value when <see cref="UseDefaultvalue"/>.
         /// </summary>
         public DataSample<Vector2D>[] GetScalarDataSamples(ModelInputDataQuery query) =>
-            ModelInputSampling.Sample(Inputs.Select(i => i.TimeSeries).OfType<DataTimeSeries<Vector2D>>().ToList(), DefaultValue, query,
+            ModelInputSampling.Sample(Inputs.Select(i => i.TimeSeries).OfType<DataTimeSeries<Vector2D>>().ToList(), DefaultValue, UseDefaultvalue, query, Aggregation,
                                       InterpolationType == ModelInputInterpolation.Linear
                                           ? (a, b, f) => new Vector2D(a.X + (b.X - a.X) * f, a.Y + (b.Y - a.Y) * f)
                                           : null);
@@ -59,7 +60,7 @@ namespace OndeoSystems.Influx.Entities
         public DataSample<SpatialVector2DField>[] GetSpatialDataSamples(ModelInputDataQuery query)
         {
             var series = Inputs.Select(i => i.TimeSeries).OfType<SpatialVector2DTimeSeries>().ToList<DataTimeSeries<SpatialVector2DField>>();
-            var samples = series.Count == 0 ? [] : ModelInputSampling.Sample<SpatialVector2DField>(series, null!, query);
+            var samples = series.Count == 0 ? [] : ModelInputSampling.Sample<SpatialVector2DField>(series, null!, false, query, Aggregation);
             if (!ReplaceGridNullValuesByDefaultValue)
             {
                 return samples;
