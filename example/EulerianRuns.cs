@@ -32,7 +32,7 @@ namespace BriraTra.Selnoren.Mohid.Example
 
         public static void Run(string[] args, EntityStore store, MohidModelEulerian model, TaskRegistrationService tasks, IModelExecutionRepository repository)
         {
-            Print.Step("5. Scheduled Eulerian runs");
+            Print.Step("6. Scheduled Eulerian runs");
             var time = FirstTime(args);
             // Run folders are numbered by execution; this repository is in memory, so earlier runs' folders go.
             string runs = Path.Combine(InfluxEnvironment.DataDirectory, "Mohid");
@@ -84,7 +84,8 @@ namespace BriraTra.Selnoren.Mohid.Example
             Console.WriteLine($"  Execution {run.Id}: forecast time {run.ForecastTime:yyyy-MM-dd HH:mm}, hindcast {run.Hindcast.TotalHours} h, forecast {run.Forecast.TotalHours} h, "
                               + (run.PreviousRunId is int previous ? $"hot start from execution {previous}" : "cold start"));
             Console.WriteLine(run.Success ? $"  Successful (job {run.JobIdentifier} on {run.ExecutionMachine})" : $"  Failed: {run.Errors?.Split(Environment.NewLine)[0]}");
-            Console.WriteLine($"  Files written under InputData: {string.Join(", ", Directory.GetFiles(Path.Combine(run.RunDirectory, "InputData")).Select(Path.GetFileName).Order(StringComparer.Ordinal))}");
+            string inputData = Path.Combine(run.RunDirectory, "InputData");
+            Console.WriteLine($"  Files written under InputData: {(Directory.Exists(inputData) ? string.Join(", ", Directory.GetFiles(inputData).Select(Path.GetFileName).Order(StringComparer.Ordinal)) : "none")}");
             Forcing.PrintRun(run);
 
             var from = run.ForecastTime - run.Hindcast;

@@ -22,7 +22,7 @@ namespace BriraTra.Selnoren.Mohid.Example
 
         public static void Set(EntityStore store, MohidModelEulerian model, DateTime firstRun)
         {
-            Print.Step("Forcing");
+            Print.Step("5. Forcing inputs");
             model.ForcingOptions.Wind = true;
             model.ForcingOptions.Offshore = true;
             Console.WriteLine("User: turns on the model's wind and offshore forcing");

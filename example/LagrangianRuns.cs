@@ -35,7 +35,7 @@ namespace BriraTra.Selnoren.Mohid.Example
         {
             if (project == null)
             {
-                Print.Step("Embedded Lagrangian run, after the Eulerian runs");
+                Print.Step("7. Embedded Lagrangian run, after the Eulerian runs");
                 var origin = model.LagrangianDischarges.Last();
                 origin.Flow.DefaultValue = 12.5;
                 model.LagrangianRunConfiguration.SpinupPeriodHours = 16;
@@ -47,7 +47,7 @@ namespace BriraTra.Selnoren.Mohid.Example
                 return;
             }
 
-            Print.Step($"Stand-alone Lagrangian model from {project}");
+            Print.Step($"7. Stand-alone Lagrangian model from {project}");
             var lagrangian = new MohidModelLagrangian { Name = "Plume model" };
             application.Apply(AssetProviderSynchronizationResultBuilder.Create().WithAddedEntities([lagrangian]).Build());
             byte[] archive = File.Exists(project) ? File.ReadAllBytes(project) : Zip(project);

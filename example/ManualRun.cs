@@ -14,7 +14,7 @@ namespace BriraTra.Selnoren.Mohid.Example
     {
         public static void Run(EntityStore store, MohidModelEulerian model, TaskRegistrationService tasks, IModelExecutionRepository repository)
         {
-            Print.Step("6. Manual run");
+            Print.Step("8. Manual run");
             var task = tasks.Tasks.First(t => t.Name.Contains("Eulerian")).Task;
             var parameters = (MohidRunUserParameters)task.GetUserRunDefaultOptions();
             Options("Default options shown to the user", parameters);
