@@ -81,11 +81,7 @@ namespace BriraTra.Selnoren.Mohid.Example
             }
 
             var run = repository.GetModelExecution<MohidModelExecution>(new ModelExecutionCriteria(model, DateTime.MinValue, DateTime.MaxValue, false)).MaxBy(e => e.Id);
-            Console.WriteLine($"  Execution {run.Id}: forecast time {run.ForecastTime:yyyy-MM-dd HH:mm}, hindcast {run.Hindcast.TotalHours} h, forecast {run.Forecast.TotalHours} h, "
-                              + (run.PreviousRunId is int previous ? $"hot start from execution {previous}" : "cold start"));
-            Console.WriteLine(run.Success ? $"  Successful (job {run.JobIdentifier} on {run.ExecutionMachine})" : $"  Failed: {run.Errors?.Split(Environment.NewLine)[0]}");
-            string inputData = Path.Combine(run.RunDirectory, "InputData");
-            Console.WriteLine($"  Files written under InputData: {(Directory.Exists(inputData) ? string.Join(", ", Directory.GetFiles(inputData).Select(Path.GetFileName).Order(StringComparer.Ordinal)) : "none")}");
+            Print.Execution(run);
             Forcing.PrintRun(run);
 
             var from = run.ForecastTime - run.Hindcast;

@@ -96,8 +96,8 @@ namespace BriraTra.Selnoren.Mohid.Example
             return $"{reader.Times.Length} times {reader.Times[0]:yyyy-MM-dd HH:mm} to {reader.Times[^1]:yyyy-MM-dd HH:mm}, groups {string.Join(", ", reader.DataSets.Select(d => d.GroupPath).Distinct())}";
         }
 
-        /// <summary>A field holding on every cell the value of its column.</summary>
-        private static SpatialField Field(SpatialGrid grid, Func<int, double> value)
+        /// <summary>A field holding on every cell the value of its column, rounded to 3 decimals.</summary>
+        public static SpatialField Field(SpatialGrid grid, Func<int, double> value)
         {
             var values = new double?[grid.Rows, grid.Columns];
             for (int row = 0; row < grid.Rows; row++)

@@ -1,6 +1,4 @@
 // The particle run part of the example (example/Program.cs calls it after the Eulerian runs).
-using System.IO.Compression;
-
 using OndeoSystems.Em2s.TimeSeries;
 using OndeoSystems.Influx;
 using OndeoSystems.Influx.Configuration;
@@ -50,7 +48,7 @@ namespace BriraTra.Selnoren.Mohid.Example
             Print.Step($"7. Stand-alone Lagrangian model from {project}");
             var lagrangian = new MohidModelLagrangian { Name = "Plume model" };
             application.Apply(AssetProviderSynchronizationResultBuilder.Create().WithAddedEntities([lagrangian]).Build());
-            byte[] archive = File.Exists(project) ? File.ReadAllBytes(project) : Zip(project);
+            byte[] archive = File.Exists(project) ? File.ReadAllBytes(project) : Print.Zip(project);
             var update = await lagrangian.SynchronizeAsync(new AssetConnectorContext { AssetConnectorFileContent = archive });
             application.Apply(update);
             Print.Changes($"Platform: adds {lagrangian.GetType().Name} \"{lagrangian.Name}\"; import of the project (MohidModel.SynchronizeAsync, IMohidImportService.Update)", update);
@@ -74,7 +72,7 @@ namespace BriraTra.Selnoren.Mohid.Example
             SpatialTimeSeries Series(string name, Func<int, double> value)
             {
                 var series = new SpatialTimeSeries { Name = name, SpatialGrid = domain.Grid };
-                series.SaveDataSamples(Enumerable.Range(0, hours + 1).Select(h => new DataSample<SpatialField>(start.AddHours(h), new SpatialField(domain.Grid, Field(domain, value(h))))), start);
+                series.SaveDataSamples(Enumerable.Range(0, hours + 1).Select(h => new DataSample<SpatialField>(start.AddHours(h), Forcing.Field(domain.Grid, _ => value(h)))), start);
                 store.Add(series);
                 return series;
             }
@@ -96,7 +94,7 @@ namespace BriraTra.Selnoren.Mohid.Example
             Execute(task, firstTime, store, lagrangian, repository);
         }
 
-        /// <summary>The model's first particle run: the task's default options (a cold start) at the time; prints it.</summary>
+        /// <summary>The model's first particle run: the task's default options at the time; prints it.</summary>
         private static void Execute(ITaskWithUserOptions task, DateTime time, EntityStore store, MohidModel model, IModelExecutionRepository repository)
         {
             var parameters = (MohidRunUserParameters)task.GetUserRunDefaultOptions();
@@ -115,11 +113,9 @@ namespace BriraTra.Selnoren.Mohid.Example
 
             var run = repository.GetModelExecution<MohidModelExecution>(new ModelExecutionCriteria(model, DateTime.MinValue, DateTime.MaxValue, false)).MaxBy(e => e.Id);
             DateTime from = run.ForecastTime - run.Hindcast, to = run.ForecastTime + run.Forecast;
-            Console.WriteLine($"  Execution {run.Id}: Lagrangian {run.IsLagrangianRun}, {from:yyyy-MM-dd HH:mm} to {to:yyyy-MM-dd HH:mm}, cold start");
-            Console.WriteLine(run.Success ? $"  Successful (job {run.JobIdentifier} on {run.ExecutionMachine})" : $"  Failed: {run.Errors?.Split(Environment.NewLine)[0]}");
-            var inputs = Directory.GetFiles(Path.Combine(run.RunDirectory, "InputData")).Order(StringComparer.Ordinal).ToList();
-            Console.WriteLine($"  Files written under InputData: {string.Join(", ", inputs.Select(Path.GetFileName))}");
-            foreach (var file in inputs.Where(f => f.EndsWith(".hdf")))
+            Print.Execution(run);
+            string inputData = Path.Combine(run.RunDirectory, "InputData");
+            foreach (var file in (Directory.Exists(inputData) ? Directory.GetFiles(inputData) : []).Where(f => f.EndsWith(".hdf")).Order(StringComparer.Ordinal))
             {
                 using var reader = new MohidHdfFactory().CreateModidHdfReader(file);
                 var results = reader.DataSets.Select(d => d.GroupPath).Where(g => g.StartsWith("/Results/")).Distinct().Select(g => g["/Results/".Length..]);
@@ -142,27 +138,6 @@ namespace BriraTra.Selnoren.Mohid.Example
                     Console.WriteLine($"  {domain.Name} {series.Name}: {samples.Count} samples" + (values.Count > 0 ? $", {values.Min():0.###} to {values.Max():0.###}" : string.Empty));
                 }
             }
-        }
-
-        private static double?[,] Field(MohidDomain domain, double value)
-        {
-            var field = new double?[domain.Grid.Rows, domain.Grid.Columns];
-            for (int row = 0; row < field.GetLength(0); row++)
-            {
-                for (int column = 0; column < field.GetLength(1); column++)
-                {
-                    field[row, column] = value;
-                }
-            }
-
-            return field;
-        }
-
-        private static byte[] Zip(string folder)
-        {
-            using var stream = new MemoryStream();
-            ZipFile.CreateFromDirectory(folder, stream);
-            return stream.ToArray();
         }
     }
 }

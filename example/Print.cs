@@ -1,3 +1,6 @@
+// The example's readable output (every part of the example prints through it), and the project zipping.
+using System.IO.Compression;
+
 using OndeoSystems.Em2s;
 using OndeoSystems.Em2s.Configuration;
 using OndeoSystems.Em2s.Execution;
@@ -12,6 +15,8 @@ using Suez.Em2s.Application.BuildingBlocks.Modularity;
 using Suez.Em2s.Application.Configurator;
 using Suez.Em2s.Configuration.Services;
 using Suez.Em2s.Configuration.Services.ConfigurationTree;
+
+using BriraTra.Selnoren.Mohid.Execution;
 
 namespace BriraTra.Selnoren.Mohid.Example
 {
@@ -70,7 +75,7 @@ namespace BriraTra.Selnoren.Mohid.Example
         public static void Tree(ConfigurationTreeService tree)
         {
             Console.WriteLine("Configuration tree:");
-            Node(tree.ModelsNode, "  ");
+            Node(tree.GetModelsNode(), "  ");
             foreach (var hierarchy in tree.Hierarchies)
             {
                 Line($"  under {hierarchy.EntityType.Name}", hierarchy.ChildTypes.Select(t => t.Name));
@@ -128,6 +133,24 @@ namespace BriraTra.Selnoren.Mohid.Example
                 Console.WriteLine($"{indent}{node.Name}");
                 node.Children.ToList().ForEach(c => Node(c, indent + "  "));
             }
+        }
+
+        /// <summary>A run's execution: its times and start, how it ended, the files written under InputData.</summary>
+        public static void Execution(MohidModelExecution run)
+        {
+            Console.WriteLine($"  Execution {run.Id}{(run.IsLagrangianRun ? " (Lagrangian)" : "")}: forecast time {run.ForecastTime:yyyy-MM-dd HH:mm}, hindcast {run.Hindcast.TotalHours} h, "
+                              + $"forecast {run.Forecast.TotalHours} h, " + (run.PreviousRunId is int previous ? $"hot start from execution {previous}" : "cold start"));
+            Console.WriteLine(run.Success ? $"  Successful (job {run.JobIdentifier} on {run.ExecutionMachine})" : $"  Failed: {run.Errors?.Split(Environment.NewLine)[0]}");
+            string inputData = Path.Combine(run.RunDirectory, "InputData");
+            Console.WriteLine($"  Files written under InputData: {(Directory.Exists(inputData) ? string.Join(", ", Directory.GetFiles(inputData).Select(Path.GetFileName).Order(StringComparer.Ordinal)) : "none")}");
+        }
+
+        /// <summary>Zips the folder's contents (not the folder itself), as a user does before uploading a project.</summary>
+        public static byte[] Zip(string folder)
+        {
+            using var stream = new MemoryStream();
+            ZipFile.CreateFromDirectory(folder, stream);
+            return stream.ToArray();
         }
 
         private static string Describe(EntityBase entity) => $"{entity.GetType().Name} {entity.Name}";

@@ -1,7 +1,5 @@
 // The host's part: loads the Mohid module the way the platform does and drives its jobs on the
 // platform stand-in (stubs/Host). Usage: dotnet run --project example -- <project folder or .zip> [--time <UTC time>] [--shutdown-during-run] [--lagrangian <particle project>]
-using System.IO.Compression;
-
 using Microsoft.Extensions.Configuration;
 
 using OndeoSystems.Em2s.Configuration;
@@ -47,7 +45,7 @@ Print.Registrations(configurationSetup, runtime.Features.ConfiguratorOptions);
 
 // 2. Import the project into a new Eulerian model, then again into that model as its asset synchronisation.
 Print.Step($"2. Import {args[0]}");
-byte[] archive = File.Exists(args[0]) ? File.ReadAllBytes(args[0]) : ZipContents(args[0]);
+byte[] archive = File.Exists(args[0]) ? File.ReadAllBytes(args[0]) : Print.Zip(args[0]);
 Console.WriteLine($"Archive: {archive.Length} bytes{(File.Exists(args[0]) ? "" : ", the folder's contents zipped")}");
 string workingDirectory = Path.Combine(InfluxEnvironment.DataDirectory, "Import");
 if (Directory.Exists(workingDirectory))
@@ -123,11 +121,3 @@ if (shutdownDuringRun)
 }
 
 return 0;
-
-// Zips the folder's contents (not the folder itself), as a user does before uploading a project.
-static byte[] ZipContents(string folder)
-{
-    using var stream = new MemoryStream();
-    ZipFile.CreateFromDirectory(folder, stream);
-    return stream.ToArray();
-}

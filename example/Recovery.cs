@@ -38,6 +38,13 @@ namespace BriraTra.Selnoren.Mohid.Example
             context.Cancel(byUser: false);
             running.Wait();
             Console.WriteLine($"{Environment.NewLine}Run at {time:yyyy-MM-dd HH:mm} UTC, as the scheduler runs it: the platform shuts down once its job runs (a shutdown, not a user cancel)");
+            if (open == null)
+            {
+                Console.WriteLine("  The task ended before its job was seen running: no execution left open, nothing to recover");
+                RemoteProcess.Profiles[string.Empty] = profile;
+                return;
+            }
+
             open = repository.GetModelExecution<MohidModelExecution>(criteria).Single(e => e.Id == open.Id);
             var job = new RemoteProcess(new RemoteProcessInformation(open.ExecutionMachine, string.Empty, open.RunDirectory)).AttachToExistingJob(open.JobIdentifier);
             Console.WriteLine($"  Execution {open.Id} left open: {(open.SystemEndTime is null ? "no end time" : "ended")}, job {open.JobIdentifier} on {open.ExecutionMachine} still {job.State}");

@@ -162,7 +162,9 @@ namespace BriraTra.Selnoren.Mohid.Hdf
         private IEnumerable<(int Number, string Path)> GetNumberedDatasets(string groupPath)
         {
             if (!file.LinkExists(groupPath))
+            {
                 return [];
+            }
 
             return file.Group(groupPath).Children().OfType<IH5Dataset>()
                 .Select(d => (Number: int.Parse(d.Name[(d.Name.LastIndexOf('_') + 1)..], CultureInfo.InvariantCulture), Path: groupPath + "/" + d.Name))
@@ -177,7 +179,9 @@ namespace BriraTra.Selnoren.Mohid.Hdf
             var dataset = file.Dataset(path);
             lengths = dataset.Space.Dimensions.Select(d => (int)d).ToArray();
             if (dataset.Type.Class == H5DataTypeClass.FixedPoint)
+            {
                 return Array.ConvertAll(dataset.Read<int[]>(), v => (double)v);
+            }
 
             return dataset.Type.Size == 8 ? dataset.Read<double[]>() : Array.ConvertAll(dataset.Read<float[]>(), v => (double)v);
         }
@@ -186,7 +190,9 @@ namespace BriraTra.Selnoren.Mohid.Hdf
         {
             var values = Array.ConvertAll(ReadValues(dataSet.FullPath, out var lengths), convert);
             if (lengths.Length != rank)
+            {
                 throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "{0} has {1} dimensions, not {2}.", dataSet.FullPath, lengths.Length, rank));
+            }
 
             var array = Array.CreateInstance(typeof(T), lengths);
             Buffer.BlockCopy(values, 0, array, 0, Buffer.ByteLength(values));
@@ -211,7 +217,9 @@ namespace BriraTra.Selnoren.Mohid.Hdf
         private double[,] ReadWaterPoints()
         {
             if (file.LinkExists(MohidHdfFactory.WaterPoints3D))
+            {
                 return ReadSurface(MohidHdfFactory.WaterPoints3D);
+            }
 
             return file.LinkExists(MohidHdfFactory.WaterPoints2D) ? ReadSurface(MohidHdfFactory.WaterPoints2D) : null;
         }
@@ -260,7 +268,9 @@ namespace BriraTra.Selnoren.Mohid.Hdf
                 for (int row = 0; row < rows; row++)
                 {
                     for (int column = 0; column < columns; column++)
+                    {
                         result.CellsType[row, column] = waterPoints[row, column] != 0 ? SpatialCellType.Active : SpatialCellType.NotValid;
+                    }
                 }
             }
             return result;

@@ -89,7 +89,9 @@ namespace BriraTra.Selnoren.Mohid.Hdf
             for (int row = 0; row < rows; row++)
             {
                 for (int column = 0; column < columns; column++)
+                {
                     waterPoints[row, column] = grid.CellsType == null || grid.CellsType[row, column] == SpatialCellType.Active ? 1 : 0;
+                }
             }
 
             datasets[MohidHdfFactory.ConnectionX] = x;
@@ -100,13 +102,17 @@ namespace BriraTra.Selnoren.Mohid.Hdf
         public void AppendConstantBathymetry(double constantValue)
         {
             if (rows < 0)
+            {
                 throw new InvalidOperationException("The grid must be appended before the bathymetry.");
+            }
 
             var bathymetry = new double[rows, columns];
             for (int row = 0; row < rows; row++)
             {
                 for (int column = 0; column < columns; column++)
+                {
                     bathymetry[row, column] = constantValue;
+                }
             }
             AppendBathymetry(bathymetry);
         }
@@ -117,7 +123,9 @@ namespace BriraTra.Selnoren.Mohid.Hdf
             for (int row = 0; row < values.GetLength(0); row++)
             {
                 for (int column = 0; column < values.GetLength(1); column++)
+                {
                     values[row, column] = (float)bathymetry[row, column];
+                }
             }
             datasets[MohidHdfFactory.Bathymetry] = values;
         }
@@ -147,7 +155,10 @@ namespace BriraTra.Selnoren.Mohid.Hdf
         public void Dispose()
         {
             if (disposed)
+            {
                 return;
+            }
+
             disposed = true;
 
             var file = new H5File();
@@ -156,7 +167,10 @@ namespace BriraTra.Selnoren.Mohid.Hdf
                 H5Group group = file;
                 var names = dataset.Key.Split('/', StringSplitOptions.RemoveEmptyEntries);
                 foreach (var name in names[..^1])
+                {
                     group = group.TryGetValue(name, out var child) ? (H5Group)child : (H5Group)(group[name] = new H5Group());
+                }
+
                 group[names[^1]] = dataset.Value;
             }
             file.Write(fileName);
@@ -196,11 +210,15 @@ namespace BriraTra.Selnoren.Mohid.Hdf
         private void SetNumbered(string groupPath, string name, IEnumerable<object> values)
         {
             foreach (var key in datasets.Keys.Where(k => k.StartsWith(groupPath + "/", StringComparison.Ordinal)).ToList())
+            {
                 datasets.Remove(key);
+            }
 
             int number = 1;
             foreach (var value in values)
+            {
                 datasets[MohidHdfFactory.GetNumberedPath(groupPath, name, number++)] = value;
+            }
         }
 
         private float[,] ToFloats<T>(T?[,] values, Func<T, double> select) where T : struct
@@ -209,7 +227,9 @@ namespace BriraTra.Selnoren.Mohid.Hdf
             for (int row = 0; row < result.GetLength(0); row++)
             {
                 for (int column = 0; column < result.GetLength(1); column++)
+                {
                     result[row, column] = values[row, column] is T value ? (float)select(value) : NullReplaceValue;
+                }
             }
             return result;
         }

@@ -36,7 +36,7 @@ namespace BriraTra.Selnoren.Mohid.Hdf
         /// The water model's fill value: written where a sample has no value unless the writer's
         /// NullReplaceValue says otherwise, and read back as no value.
         /// </summary>
-        internal const float FillValue = -9.9E15f;
+        public const float FillValue = -9.9E15f;
         #endregion
 
         #region Methods

@@ -75,15 +75,15 @@ namespace BriraTra.Selnoren.Mohid.Tests
             return stream.ToArray();
         }
 
-        /// <summary>Runs Starting and Started; returns the tasks registered.</summary>
-        public TaskRegistrationService Start()
+        /// <summary>Runs Starting and Started with the executions kept in the repository; returns the tasks registered.</summary>
+        public TaskRegistrationService Start(IModelExecutionRepository? repository = null)
         {
             var tasks = new TaskRegistrationService();
             var context = new ExecutionApplicationModuleContext(Store)
                 .AddService<ITaskRegistrationService>(tasks)
                 .AddService<IHierarchyGroupProvider>(new HierarchyGroupProvider())
                 .AddService<IHierarchyService>(Hierarchies)
-                .AddService<IModelExecutionRepository>(new ModelExecutionRepository());
+                .AddService<IModelExecutionRepository>(repository ?? new ModelExecutionRepository());
             Module.Starting(context);
             Module.Started(context);
             return tasks;

@@ -1,9 +1,9 @@
 // Plain stand-in of the water model's MPI domain-consolidation tool (no MPI here). Run in the root
-// domain's exe folder, it merges what a consolidation merges: the per-process result files that an
-// MPI run of the water model leaves in the domains' folders, "MPI_<rank>_<file>.hdf5", each group
-// into "<file>.hdf5". Each per-process file is taken to hold the domain grid with values on its own
-// process's cells only; the merged file takes each cell's value from the file that has one. It says
-// what it merged: nothing after a single-process run, which leaves no per-process file.
+// domain's exe folder, it merges the per-process result files "MPI_<rank>_<file>.hdf5" that an MPI
+// run of the water model leaves in the domains' folders, each group into "<file>.hdf5" beside it.
+// Each per-process file is taken to hold the domain grid with values on its own process's cells
+// only; the merged file takes each cell's value from the lowest rank that has one. It says what it
+// merged: nothing after a single-process run, which leaves no per-process file.
 using System.Text.RegularExpressions;
 
 using BriraTra.Selnoren.Mohid.Hdf;
@@ -25,19 +25,18 @@ namespace MohidDDC
             var groups = Directory.GetFiles(rootDomain, "MPI_*", SearchOption.AllDirectories)
                                   .Select(f => (File: f, Match: PerProcessFile.Match(Path.GetFileName(f))))
                                   .Where(f => f.Match.Success)
-                                  .GroupBy(f => Path.Combine(Path.GetDirectoryName(f.File), f.Match.Groups[2].Value), f => f)
+                                  .OrderBy(f => int.Parse(f.Match.Groups[1].Value))
+                                  .GroupBy(f => Path.Combine(Path.GetDirectoryName(f.File), f.Match.Groups[2].Value), f => f.File)
                                   .ToList();
             if (groups.Count == 0)
             {
                 Console.WriteLine($"MPI domain consolidation: no per-process result file in {Path.GetFileName(rootDomain)} or its nested domains, nothing merged (a single-process run)");
-                return 0;
             }
 
             foreach (var group in groups)
             {
-                var parts = group.OrderBy(f => int.Parse(f.Match.Groups[1].Value)).Select(f => f.File).ToList();
-                Merge(group.Key, parts);
-                Console.WriteLine($"MPI domain consolidation: {Path.GetRelativePath(rootDomain, group.Key)} merged from {string.Join(", ", parts.Select(Path.GetFileName))}");
+                Merge(group.Key, group.ToList());
+                Console.WriteLine($"MPI domain consolidation: {Path.GetRelativePath(rootDomain, group.Key)} merged from {string.Join(", ", group.Select(Path.GetFileName))}");
             }
 
             return 0;
@@ -49,13 +48,11 @@ namespace MohidDDC
             var readers = parts.Select(Hdf.CreateModidHdfReader).ToList();
             try
             {
-                var names = readers[0].DataSets.Where(d => d.GroupPath.StartsWith("/Results/", StringComparison.Ordinal))
-                                      .Select(d => d.GroupPath["/Results/".Length..]).Distinct().ToList();
+                var names = readers[0].DataSets.Select(d => d.GroupPath).Where(g => g.StartsWith("/Results/", StringComparison.Ordinal)).Distinct().Select(g => g["/Results/".Length..]);
                 var results = names.ToDictionary(n => n, n => Overlay(readers.Select(r => r.GetSpatialDataSamples(n, false))));
                 var depths = Overlay(readers.Select(r => r.GetVerticalNodeDepths()));
-
                 using var writer = Hdf.CreateModidHdfWriter(fileName);
-                writer.AppendGrid((RectangularSpatialGrid)results.Values.Concat([depths]).First(s => s.Length > 0)[0].Value.Grid);
+                writer.AppendGrid((RectangularSpatialGrid)results.Values.Append(depths).First(s => s.Length > 0)[0].Value.Grid);
                 writer.AppendTimes(readers[0].Times);
                 foreach (var result in results)
                 {

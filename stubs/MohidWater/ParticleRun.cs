@@ -8,16 +8,10 @@ using System.Globalization;
 using BriraTra.Selnoren.Mohid.Hdf;
 using BriraTra.Selnoren.Mohid.Project;
 
-using OndeoSystems.Em2s;
-using OndeoSystems.Em2s.TimeSeries;
-
 namespace MohidWater
 {
     internal static partial class Program
     {
-        /// <summary>The fill value of the HDF5 layout: no value.</summary>
-        private const float FillValue = -9.9E15f;
-
         /// <summary>True when the root domain's model file asks for a particle run.</summary>
         private static bool IsParticleRun(string rootExeDirectory)
         {
@@ -114,38 +108,9 @@ namespace MohidWater
         }
 
         /// <summary>One domain of a particle run as its Nomfich.dat and the files it names describe it.</summary>
-        private sealed class ParticleDomain
+        private sealed class ParticleDomain(string name, string exeDirectory, string rootExeDirectory)
+            : DomainFiles(name, exeDirectory, rootExeDirectory)
         {
-            private readonly MohidDataFileSection nomfich;
-            private readonly string rootExeDirectory;
-
-            public ParticleDomain(string name, string exeDirectory, string rootExeDirectory)
-            {
-                Name = name;
-                this.rootExeDirectory = rootExeDirectory;
-                nomfich = new MohidDataFile(Path.Combine(exeDirectory, "Nomfich.dat")).Root;
-                var model = new MohidDataFile(PathOf("IN_MODEL")).Root;
-                Start = model.GetAttribute("START").GetTimeValue();
-                End = model.GetAttribute("END").GetTimeValue();
-                if (End <= Start)
-                {
-                    throw new InvalidDataException($"{Name}: END is not after START.");
-                }
-
-                Grid = MohidBathymetryReader.LoadSpatialGridFromFile(PathOf("IN_BATIM")) as RectangularSpatialGrid
-                       ?? throw new NotSupportedException($"{Name}: only rectangular grids are supported.");
-            }
-
-            public string Name { get; }
-
-            public DateTime Start { get; }
-
-            public DateTime End { get; }
-
-            public RectangularSpatialGrid Grid { get; }
-
-            public bool Has(string keyword) => nomfich.GetAttribute(keyword) != null;
-
             /// <summary>
             /// The particles at each time, per cell: on water cells those of the origins in them,
             /// on land cells as beached particles; for the root domain on a hot start with those of
@@ -193,7 +158,7 @@ namespace MohidWater
                 var blocks = new MohidDataFile(PathOf("IN_DAD3D")).Root.Sections.Where(s => s.GetAttribute("HDF_FIELD_NAME") != null);
                 var results = blocks.Select(s => (Name: s.GetAttribute("HDF_FIELD_NAME").StringValue, Fields: Imposed(s, s.GetAttribute("HDF_FIELD_NAME").StringValue, times))).ToList();
                 var level = results.FirstOrDefault(r => r.Name == "water level").Fields;
-                Write(PathOf("OUT_DESF") + "5", times, results, level?.Select(f => Field(c => -f[c.Row, c.Column], false)).ToArray());
+                Write(PathOf("OUT_DESF") + "5", times, results, level?.Select(f => Field(c => -f[c.Row, c.Column])).ToArray());
             }
 
             /// <summary>
@@ -206,10 +171,13 @@ namespace MohidWater
                 if (!string.Equals(block.GetAttribute("FILE_IN_TIME")?.StringValue, "hdf", StringComparison.OrdinalIgnoreCase))
                 {
                     double value = block.GetAttribute("DEFAULTVALUE")?.GetDoubleValue() ?? throw new InvalidDataException($"{Name}: '{fieldName}' has neither an HDF5 file nor a DEFAULTVALUE.");
-                    return times.Select(t => Field(c => value, false)).ToArray();
+                    return times.Select(t => Field(c => value)).ToArray();
                 }
 
+                // The run code's best files have no grid, which the bridge's fields need: their values
+                // are read raw, a cell with what the bridge's writers store for no value having none.
                 string fileName = Resolve(block.GetAttribute("FILENAME")?.StringValue ?? throw new InvalidDataException($"{Name}: '{fieldName}' has no FILENAME."));
+                float noValue = MohidHdfFactory.FillValue;
                 using var reader = Hdf.CreateModidHdfReader(fileName);
                 var fileTimes = reader.Times;
                 var fields = reader.DataSets.Where(d => d.GroupPath == "/Results/" + fieldName).OrderBy(d => d.Name, StringComparer.Ordinal).Select(reader.GetFloat2DValues).ToArray();
@@ -241,73 +209,32 @@ namespace MohidWater
                     return Field(c =>
                     {
                         float a = fields[before][c.Row, c.Column], b = fields[after][c.Row, c.Column];
-                        return a == FillValue || b == FillValue ? null : a + (b - a) * weight;
-                    }, false);
+                        return a == noValue || b == noValue ? null : a + (b - a) * weight;
+                    });
                 }).ToArray();
             }
 
-            /// <summary>
-            /// Writes the state at each restart time inside the run ("&lt;name&gt;_yyyyMMdd-HHmmss")
-            /// and at END ("&lt;name&gt;"), with the .fin extension, beside the final file keyword's.
-            /// </summary>
-            public void WriteFinalFiles(string keyword, string name, TimeSpan restartInterval, DateTime[] times, double?[][,] fields)
-            {
-                if (!Has(keyword))
-                {
-                    return;
-                }
-
-                string directory = Path.GetDirectoryName(PathOf(keyword));
-                for (var time = Start + restartInterval; time <= End; time += restartInterval)
+            /// <summary>The final files of the particles at their restart times and at END, with the .fin extension.</summary>
+            public void WriteFinalFiles(string keyword, string name, TimeSpan restartInterval, DateTime[] times, double?[][,] fields) =>
+                WriteFinalFiles(keyword, name, ".fin", restartInterval, (file, time) =>
                 {
                     int index = Array.IndexOf(times, time);
-                    string suffix = time < End ? FormattableString.Invariant($"_{time:yyyyMMdd}-{time:HHmmss}") : string.Empty;
-                    Write(Path.Combine(directory, name + suffix + ".fin"), [time],
-                          [("Number", [index >= 0 ? fields[index] : throw new InvalidDataException($"{Name}: the restart time {time:yyyy-MM-dd HH:mm} is not an output time.")])]);
-                }
-            }
+                    Write(file, [time], [("Number", [index >= 0 ? fields[index] : throw new InvalidDataException($"{Name}: the restart time {time:yyyy-MM-dd HH:mm} is not an output time.")])]);
+                });
 
             public void Write(string fileName, DateTime[] times, IEnumerable<(string Name, double?[][,] Fields)> results, double?[][,] verticalNodeDepths = null)
             {
-                using var writer = Hdf.CreateModidHdfWriter(fileName);
-                writer.AppendGrid(Grid);
-                writer.AppendTimes(times);
+                using var writer = CreateWriter(fileName, times);
                 foreach (var (name, fields) in results)
                 {
-                    writer.AppendResult(name, Samples(times, fields));
+                    writer.AppendResult(name, Samples(times, i => fields[i]));
                 }
 
                 if (verticalNodeDepths != null)
                 {
-                    writer.AppendVerticalNodeDepths(Samples(times, verticalNodeDepths));
+                    writer.AppendVerticalNodeDepths(Samples(times, i => verticalNodeDepths[i]));
                 }
             }
-
-            /// <summary>A Nomfich.dat path, which is relative to the root domain's exe folder.</summary>
-            public string PathOf(string keyword) =>
-                Resolve(nomfich.GetAttribute(keyword)?.StringValue ?? throw new InvalidDataException($"{Name}: Nomfich.dat has no {keyword}."));
-
-            private string Resolve(string relativePath) => Path.GetFullPath(Path.Combine(rootExeDirectory, relativePath));
-
-            private bool IsWater((int Row, int Column) cell) => Grid.CellsType == null || Grid.CellsType[cell.Row, cell.Column] == SpatialCellType.Active;
-
-            /// <summary>A field of the value on water cells (on every cell with allCells), none elsewhere.</summary>
-            private double?[,] Field(Func<(int Row, int Column), double?> value, bool allCells)
-            {
-                var field = new double?[Grid.Rows, Grid.Columns];
-                for (int row = 0; row < Grid.Rows; row++)
-                {
-                    for (int column = 0; column < Grid.Columns; column++)
-                    {
-                        field[row, column] = allCells || IsWater((row, column)) ? value((row, column)) : null;
-                    }
-                }
-
-                return field;
-            }
-
-            private DataSample<SpatialField>[] Samples(DateTime[] times, double?[][,] fields) =>
-                times.Select((t, i) => new DataSample<SpatialField>(t, new SpatialField(Grid, fields[i]))).ToArray();
 
             /// <summary>The cell holding a point (the grid's axes turned by its angle), none outside the grid.</summary>
             private (int Row, int Column)? CellOf(double x, double y)

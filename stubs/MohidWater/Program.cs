@@ -2,16 +2,16 @@
 // reads Tree.dat, each domain's Nomfich.dat and the files they name, and writes what a run leaves
 // behind: the result HDF5 files, the final and restart files, Error_and_Messages_1.log and progress
 // lines on the standard output. Every value it writes comes from the files it was given: the fields
-// hold their initial values (from the data files, or from the initial files on a hot start) from
-// START to END, but for an offshore water level forced on a domain (OffshoreForcing.cs). "--step-delay <ms>" (a compute-node profile's argument) waits that long at each
-// output step, so that a run can be caught while running.
+// hold their initial values from START to END, but for an offshore water level forced on a domain
+// (OffshoreForcing.cs). The initial values come from the initial files on a hot start, else from the
+// data files: a cold start is at rest (velocities 0, water level INITIAL_ELEVATION_VALUE or 0), and
+// the vertical velocity, which no initial file holds, is 0.
+// "--step-delay <ms>" (a compute-node profile's argument) waits that long at each output step, so
+// that a run can be caught while running.
 using System.Globalization;
 
 using BriraTra.Selnoren.Mohid.Hdf;
 using BriraTra.Selnoren.Mohid.Project;
-
-using OndeoSystems.Em2s;
-using OndeoSystems.Em2s.TimeSeries;
 
 namespace MohidWater
 {
@@ -99,44 +99,20 @@ namespace MohidWater
         }
 
         /// <summary>One domain as its Nomfich.dat and the files it names describe it.</summary>
-        private sealed class Domain
+        private sealed class Domain : DomainFiles
         {
-            private readonly MohidDataFileSection nomfich;
-            private readonly string rootExeDirectory;
             private readonly MohidDataFileSection hydrodynamic;
             private readonly double[,] depths;
 
             public Domain(string name, string exeDirectory, string rootExeDirectory)
+                : base(name, exeDirectory, rootExeDirectory)
             {
-                Name = name;
-                this.rootExeDirectory = rootExeDirectory;
-                nomfich = new MohidDataFile(Path.Combine(exeDirectory, "Nomfich.dat")).Root;
-
-                var model = new MohidDataFile(PathOf("IN_MODEL")).Root;
-                Start = model.GetAttribute("START").GetTimeValue();
-                End = model.GetAttribute("END").GetTimeValue();
-                if (End <= Start)
-                {
-                    throw new InvalidDataException($"{Name}: END is not after START.");
-                }
-
-                Grid = MohidBathymetryReader.LoadSpatialGridFromFile(PathOf("IN_BATIM")) as RectangularSpatialGrid
-                       ?? throw new NotSupportedException($"{Name}: only rectangular grids are supported.");
                 depths = ReadDepths(PathOf("IN_BATIM"));
-
                 hydrodynamic = new MohidDataFile(PathOf("IN_DAD3D")).Root;
                 var outputInterval = ReadInterval(hydrodynamic, "OUTPUT_TIME");
                 OutputTimes = Enumerable.Range(0, (int)((End - Start).Ticks / outputInterval.Ticks) + 1).Select(i => Start + i * outputInterval).ToArray();
                 IsHotStart = hydrodynamic.GetAttributeValue("CONTINUOUS", false);
             }
-
-            public string Name { get; }
-
-            public DateTime Start { get; }
-
-            public DateTime End { get; }
-
-            public RectangularSpatialGrid Grid { get; }
 
             public DateTime[] OutputTimes { get; }
 
@@ -145,7 +121,7 @@ namespace MohidWater
             /// <summary>Checks that the discharges' time series files cover the run.</summary>
             public void CheckDischarges()
             {
-                if (nomfich.GetAttribute("DISCHARG") == null)
+                if (!Has("DISCHARG"))
                 {
                     return;
                 }
@@ -196,25 +172,23 @@ namespace MohidWater
                 };
 
                 // A domain forced with an offshore water level takes it at each time, the final state at END.
-                var levelAt = nomfich.GetAttribute("ASSIMILA_DAT") != null && hydrodynamic.GetAttributeValue("BRWATERLEVEL", false)
+                var levelAt = Has("ASSIMILA_DAT") && hydrodynamic.GetAttributeValue("BRWATERLEVEL", false)
                     ? ReadOffshoreWaterLevel(PathOf("ASSIMILA_DAT"), Resolve, Grid, waterLevel) : null;
                 var levels = OutputTimes.Select(t => levelAt?.Invoke(t) ?? waterLevel).ToArray();
                 results["water level"] = levelAt?.Invoke(End) ?? waterLevel;
-                using (var writer = CreateWriter(PathOf("OUT_DESF") + "5", OutputTimes))
+                using (var writer = CreateWriter(PathOf("OUT_DESF") + "5", OutputTimes, depths))
                 {
                     foreach (var result in results)
                     {
-                        writer.AppendResult(result.Key, result.Key == "water level"
-                            ? OutputTimes.Select((t, i) => new DataSample<SpatialField>(t, new SpatialField(Grid, levels[i]))).ToArray()
-                            : Samples(OutputTimes, result.Value));
+                        writer.AppendResult(result.Key, Samples(OutputTimes, i => result.Key == "water level" ? levels[i] : result.Value));
                     }
 
-                    // The surface node of each water column sits at minus the water level.
-                    writer.AppendVerticalNodeDepths(OutputTimes.Select((t, i) => new DataSample<SpatialField>(t, new SpatialField(Grid, Field(c => 0 - levels[i][c.Row, c.Column] ?? 0)))).ToArray());
+                    // The surface node of each water column sits at minus the water level (0 - level, so 0 not -0).
+                    writer.AppendVerticalNodeDepths(Samples(OutputTimes, i => Field(c => 0 - levels[i][c.Row, c.Column])));
                 }
 
-                WriteFinalFiles("OUT_FIN", "Hydrodynamic", ".fin", ReadInterval(hydrodynamic, "RESTART_FILE_OUTPUT_TIME"),
-                                results.Where(r => r.Key != "velocity W" && r.Key != "velocity modulus"));
+                var state = results.Where(r => r.Key != "velocity W" && r.Key != "velocity modulus");
+                WriteFinalFiles("OUT_FIN", "Hydrodynamic", ".fin", ReadInterval(hydrodynamic, "RESTART_FILE_OUTPUT_TIME"), (file, time) => WriteState(file, time, state));
             }
 
             /// <summary>
@@ -223,7 +197,7 @@ namespace MohidWater
             /// </summary>
             public void WriteWaterProperties()
             {
-                if (nomfich.GetAttribute("DISPQUAL") == null || nomfich.GetAttribute("EUL_HDF") == null)
+                if (!Has("DISPQUAL") || !Has("EUL_HDF"))
                 {
                     return;
                 }
@@ -236,61 +210,25 @@ namespace MohidWater
                                                               ? ReadInitialField(initial, p.NameAttributeValue)
                                                               : Field(_ => p.GetAttribute("DEFAULTVALUE")?.GetDoubleValue() ?? throw new InvalidDataException($"{Name}: property '{p.NameAttributeValue}' has no DEFAULTVALUE.")));
 
-                using (var writer = CreateWriter(PathOf("EUL_HDF") + "5", OutputTimes))
+                using (var writer = CreateWriter(PathOf("EUL_HDF") + "5", OutputTimes, depths))
                 {
                     foreach (var property in properties.Where(p => p.GetAttributeValue("OUTPUT_HDF", true)))
                     {
-                        writer.AppendResult(property.NameAttributeValue, Samples(OutputTimes, fields[property.NameAttributeValue]));
+                        writer.AppendResult(property.NameAttributeValue, Samples(OutputTimes, _ => fields[property.NameAttributeValue]));
                     }
                 }
 
-                WriteFinalFiles("EUL_FIN", "WaterProperties", ".fin5", ReadInterval(data, "RESTART_FILE_OUTPUT_TIME"), fields);
+                WriteFinalFiles("EUL_FIN", "WaterProperties", ".fin5", ReadInterval(data, "RESTART_FILE_OUTPUT_TIME"), (file, time) => WriteState(file, time, fields));
             }
 
-            /// <summary>
-            /// Writes the state at each restart time inside the run ("&lt;name&gt;_yyyyMMdd-HHmmss")
-            /// and at END ("&lt;name&gt;"), in the folder of the final file keyword, named as the run
-            /// code looks them up.
-            /// </summary>
-            private void WriteFinalFiles(string keyword, string name, string extension, TimeSpan restartInterval, IEnumerable<KeyValuePair<string, double?[,]>> fields)
-            {
-                if (nomfich.GetAttribute(keyword) == null)
-                {
-                    return;
-                }
-
-                string directory = Path.GetDirectoryName(PathOf(keyword));
-                for (var time = Start + restartInterval; time <= End; time += restartInterval)
-                {
-                    if (time < End)
-                    {
-                        WriteState(Path.Combine(directory, FormattableString.Invariant($"{name}_{time:yyyyMMdd}-{time:HHmmss}{extension}")), time, fields);
-                    }
-                }
-
-                WriteState(Path.Combine(directory, name + extension), End, fields);
-            }
-
+            /// <summary>Writes the state to a final or restart file at its time.</summary>
             private void WriteState(string fileName, DateTime time, IEnumerable<KeyValuePair<string, double?[,]>> fields)
             {
-                using var writer = CreateWriter(fileName, [time]);
+                using var writer = CreateWriter(fileName, [time], depths);
                 foreach (var field in fields)
                 {
-                    writer.AppendResult(field.Key, Samples([time], field.Value));
+                    writer.AppendResult(field.Key, Samples([time], _ => field.Value));
                 }
-            }
-
-            private IMohidHdf5Writer CreateWriter(string fileName, DateTime[] times)
-            {
-                var writer = Hdf.CreateModidHdfWriter(fileName);
-                writer.AppendGrid(Grid);
-                if (depths != null)
-                {
-                    writer.AppendBathymetry(depths);
-                }
-
-                writer.AppendTimes(times);
-                return writer;
             }
 
             /// <summary>Opens an initial (hot start) file, which must hold the state at START.</summary>
@@ -314,27 +252,6 @@ namespace MohidWater
                     ? values
                     : throw new InvalidDataException($"{Name}: '{name}' of the initial file is not on the domain grid.");
             }
-
-            /// <summary>A field with the value on water cells and none on land cells.</summary>
-            private double?[,] Field(Func<(int Row, int Column), double> value)
-            {
-                var field = new double?[Grid.Rows, Grid.Columns];
-                for (int row = 0; row < Grid.Rows; row++)
-                {
-                    for (int column = 0; column < Grid.Columns; column++)
-                    {
-                        if (Grid.CellsType == null || Grid.CellsType[row, column] == SpatialCellType.Active)
-                        {
-                            field[row, column] = value((row, column));
-                        }
-                    }
-                }
-
-                return field;
-            }
-
-            private DataSample<SpatialField>[] Samples(DateTime[] times, double?[,] field) =>
-                times.Select(t => new DataSample<SpatialField>(t, new SpatialField(Grid, field))).ToArray();
 
             /// <summary>The depths of the bathymetry's GridData2D block, row by row; null without one.</summary>
             private double[,] ReadDepths(string fileName)
@@ -366,12 +283,6 @@ namespace MohidWater
                     ? throw new InvalidDataException($"The time series {Path.GetFileName(fileName)} holds no value.")
                     : (initial.AddSeconds(offsets.Min()), initial.AddSeconds(offsets.Max()));
             }
-
-            /// <summary>A Nomfich.dat path, which is relative to the root domain's exe folder.</summary>
-            private string PathOf(string keyword) =>
-                Resolve(nomfich.GetAttribute(keyword)?.StringValue ?? throw new InvalidDataException($"{Name}: Nomfich.dat has no {keyword}."));
-
-            private string Resolve(string relativePath) => Path.GetFullPath(Path.Combine(rootExeDirectory, relativePath));
         }
     }
 }

@@ -13,16 +13,27 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
         private static readonly DateTime SecondTime = RunHost.FirstTime.AddHours(12);
 
         [Fact]
-        public void ScheduledRunEndsSuccessfulWithSeriesFilledAndRunDirectoryLaidOut()
+        public void ScheduledRunHotStartsFromTheFirstAndEndsSuccessfulWithSeriesFilledAndRunDirectoryLaidOut()
         {
             using var host = new RunHost();
             string discharge = host.LinkFlowSeries(RunHost.FirstTime.AddHours(-8), 36);
-            host.RunFirst(RunHost.FirstTime);
+            var first = host.RunFirst(RunHost.FirstTime);
 
             var run = host.Run(SecondTime);
 
+            Assert.True(first.Success, first.Errors);
             Assert.True(run.Success, run.Errors);
             Assert.Equal(TimeSpan.FromHours(12), run.Hindcast);
+            Assert.Null(first.PreviousRunId);
+            Assert.Equal(first.Id, run.PreviousRunId);
+            foreach (var data in new[] { Path.Combine("Level1", "data"), Path.Combine("Level1", "Level2", "data") })
+            {
+                Assert.True(File.Exists(Path.Combine(run.RunDirectory, data, "Hydrodynamic.ini")));
+                Assert.True(File.Exists(Path.Combine(run.RunDirectory, data, "WaterProperties.ini5")));
+            }
+
+            Assert.Equal("../data/Hydrodynamic.ini", new MohidDataFile(Path.Combine(run.RunDirectory, "Level1", "exe", "Nomfich.dat")).Root.GetAttribute("IN_CNDI").StringValue);
+            Assert.Contains("hot start", File.ReadAllText(Path.Combine(run.RunDirectory, "Level1", "exe", "Error_and_Messages_1.log")));
             var nomfich = new MohidDataFile(Path.Combine(run.RunDirectory, "Level1", "Level2", "exe", "Nomfich.dat")).Root;
             Assert.Equal("../Level2/res/Hydrodynamic.hdf", nomfich.GetAttribute("OUT_DESF").StringValue);
             Assert.Equal("../Level2/res/Waterproperties.fin", nomfich.GetAttribute("EUL_FIN").StringValue);
@@ -47,29 +58,6 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
         }
 
         [Fact]
-        public void SecondRunHotStartsFromTheFirst()
-        {
-            using var host = new RunHost();
-            var first = host.RunFirst(RunHost.FirstTime);
-
-            var second = host.Run(SecondTime);
-
-            Assert.True(first.Success, first.Errors);
-            Assert.True(second.Success, second.Errors);
-            Assert.Null(first.PreviousRunId);
-            Assert.Equal(first.Id, second.PreviousRunId);
-            foreach (var data in new[] { Path.Combine("Level1", "data"), Path.Combine("Level1", "Level2", "data") })
-            {
-                Assert.True(File.Exists(Path.Combine(second.RunDirectory, data, "Hydrodynamic.ini")));
-                Assert.True(File.Exists(Path.Combine(second.RunDirectory, data, "WaterProperties.ini5")));
-            }
-
-            var nomfich = new MohidDataFile(Path.Combine(second.RunDirectory, "Level1", "exe", "Nomfich.dat")).Root;
-            Assert.Equal("../data/Hydrodynamic.ini", nomfich.GetAttribute("IN_CNDI").StringValue);
-            Assert.Contains("hot start", File.ReadAllText(Path.Combine(second.RunDirectory, "Level1", "exe", "Error_and_Messages_1.log")));
-        }
-
-        [Fact]
         public void RunWhoseLogIsNotSuccessfulIsRecordedAsFailed()
         {
             using var host = new RunHost();
@@ -88,7 +76,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
         }
 
         [Fact]
-        public void ModelComputeDependenciesWaitForAndFindADependencysSuccessfulRun()
+        public async System.Threading.Tasks.Task ModelComputeDependenciesWaitForAndFindADependencysSuccessfulRun()
         {
             using var host = new RunHost();
             host.RunFirst(RunHost.FirstTime);
@@ -96,17 +84,18 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             host.Model.ModelComputeDependency.Enable = true;
             host.Model.ModelComputeDependency.WaitingDelay = TimeSpan.FromSeconds(30);
             host.Model.ModelComputeDependency.Models.Add(upstream);
+            var context = host.Context(SecondTime);
 
-            // The upstream model's run ends a second after this run starts waiting.
-            var upstreamRun = System.Threading.Tasks.Task.Delay(1000).ContinueWith(_ =>
-            {
-                var execution = host.Repository.CreateNewModelExecution<MohidModelExecution>(upstream, "Upstream run", SecondTime);
-                execution.ExecutionEnd(true);
-                host.Repository.Save(execution);
-            });
-            var run = host.Run(SecondTime);
+            var running = System.Threading.Tasks.Task.Run(() => host.Task.Execute(context));
+            // The upstream model's run ends once this run shows it waits (its waiting and execution sub-tasks).
+            Assert.True(SpinWait.SpinUntil(() => context.Progress.SubTasks.Count == 2, TimeSpan.FromSeconds(30)));
+            Assert.Equal(ExecutionResources.WaitingForModelDependencies, context.Progress.SubTasks[0].Name);
+            var execution = host.Repository.CreateNewModelExecution<MohidModelExecution>(upstream, "Upstream run", SecondTime);
+            execution.ExecutionEnd(true);
+            host.Repository.Save(execution);
+            await running;
 
-            upstreamRun.Wait();
+            var run = host.Executions().Last();
             Assert.True(run.Success, run.Errors);
         }
 

@@ -26,7 +26,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             series.SaveDataSamples(Enumerable.Range(0, 21).Select(h => new DataSample<Vector2D>(Start.AddHours(h), new Vector2D(h, -h))), Start);
             wind.Inputs.Add(new ModelMixedInputTimeSeries(ModelInputDataSamplesTypes.Values, series));
 
-            var run = RunFirst(host, o => o.Wind = forced);
+            var run = host.RunFirst(RunHost.FirstTime, p => p.Options.UserForcingOptions.Wind = forced);
 
             Assert.True(run.Success, run.Errors);
             string file = Path.Combine(run.RunDirectory, "InputData", "wind_velocity.dat");
@@ -57,10 +57,10 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             using var host = new RunHost();
             host.Model.ForcingOptions.HeatFluxes = true;
             var series = new SpatialTimeSeries { Name = "Air temperature", SpatialGrid = Grid() };
-            series.SaveDataSamples(Enumerable.Range(0, 21).Select(h => Field(series.SpatialGrid, Start.AddHours(h), c => 10 + h + c)), Start);
+            series.SaveDataSamples(Enumerable.Range(0, 21).Select(h => RunHost.Field(series.SpatialGrid, Start.AddHours(h), c => 10 + h + c)), Start);
             host.Model.Inputs.AirTemperature.Single().Inputs.Add(new ModelMixedInputTimeSeries(ModelInputDataSamplesTypes.Values, series));
 
-            var run = RunFirst(host, o => o.HeatFluxes = true);
+            var run = host.RunFirst(RunHost.FirstTime, p => p.Options.UserForcingOptions.HeatFluxes = true);
 
             Assert.True(run.Success, run.Errors);
             using (var reader = MohidEnvironment.HdfFactory.CreateModidHdfReader(Path.Combine(run.RunDirectory, "InputData", "air_temperature.hdf5")))
@@ -84,7 +84,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             // The samples begin at the forecast time, 8 hours after the run starts.
             LinkOffshoreWaterLevel(host, RunHost.FirstTime, RunHost.FirstTime);
 
-            var run = RunFirst(host, o => o.Offshore = true);
+            var run = host.RunFirst(RunHost.FirstTime, p => p.Options.UserForcingOptions.Offshore = true);
 
             Assert.True(run.Success, run.Errors);
             Assert.False(File.Exists(Path.Combine(run.RunDirectory, "InputData", "offshore_water_level.hdf5")));
@@ -99,19 +99,10 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             using var host = new RunHost();
             var level = LinkOffshoreWaterLevel(host, Start, Start.AddMinutes(30));
 
-            var error = Assert.Throws<InvalidOperationException>(() => RunFirst(host, o => o.Offshore = true));
+            var error = Assert.Throws<InvalidOperationException>(() => host.RunFirst(RunHost.FirstTime, p => p.Options.UserForcingOptions.Offshore = true));
 
             Assert.Equal(MohidResources.MismatchGridNodeDepthData.FormatCurrentCulture(level.TimeSeries.Name, level.GridNodeDepthTimeSeries.Name), error.Message);
             Assert.False(host.Executions().Single().Success);
-        }
-
-        /// <summary>The model's first run with the task's default options and the user's forcing choice.</summary>
-        private static MohidModelExecution RunFirst(RunHost host, Action<MohidForcingOptions> choose)
-        {
-            var parameters = (MohidRunUserParameters)host.Task.GetUserRunDefaultOptions();
-            parameters.TimeOfForecast = RunHost.FirstTime;
-            choose(parameters.Options.UserForcingOptions);
-            return host.Run(RunHost.FirstTime, parameters);
         }
 
         /// <summary>Turns on offshore forcing and links hourly water levels and node depths from the two times.</summary>
@@ -120,9 +111,9 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             host.Model.ForcingOptions.Offshore = true;
             var level = host.Model.OffshoreInputs.WaterLevel;
             level.TimeSeries = new SpatialTimeSeries { Name = "Offshore level", SpatialGrid = Grid() };
-            level.TimeSeries.SaveDataSamples(Enumerable.Range(0, 30).Select(h => Field(level.TimeSeries.SpatialGrid, levelsFrom.AddHours(h), c => 0.1 * c)), levelsFrom);
+            level.TimeSeries.SaveDataSamples(Enumerable.Range(0, 30).Select(h => RunHost.Field(level.TimeSeries.SpatialGrid, levelsFrom.AddHours(h), c => 0.1 * c)), levelsFrom);
             level.GridNodeDepthTimeSeries = new SpatialTimeSeries { Name = "Offshore node depths", SpatialGrid = level.TimeSeries.SpatialGrid };
-            level.GridNodeDepthTimeSeries.SaveDataSamples(Enumerable.Range(0, 30).Select(h => Field(level.TimeSeries.SpatialGrid, depthsFrom.AddHours(h), c => -0.1 * c)), depthsFrom);
+            level.GridNodeDepthTimeSeries.SaveDataSamples(Enumerable.Range(0, 30).Select(h => RunHost.Field(level.TimeSeries.SpatialGrid, depthsFrom.AddHours(h), c => -0.1 * c)), depthsFrom);
             return level;
         }
 
@@ -130,21 +121,6 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
         {
             Rows = 3, Columns = 4, HorizontalFirstPoint = -9.02, VerticalFirstPoint = 38.58, HorizontalIncrement = 0.04, VerticalIncrement = 0.04
         };
-
-        /// <summary>A field on the grid whose cells hold the value of their column.</summary>
-        private static DataSample<SpatialField> Field(SpatialGrid grid, DateTime time, Func<int, double> value)
-        {
-            var values = new double?[grid.Rows, grid.Columns];
-            for (int row = 0; row < grid.Rows; row++)
-            {
-                for (int column = 0; column < grid.Columns; column++)
-                {
-                    values[row, column] = value(column);
-                }
-            }
-
-            return new DataSample<SpatialField>(time, new SpatialField(grid, values));
-        }
 
         private static MohidDataFileSection DataFile(MohidModelExecution run, string name) =>
             new MohidDataFile(Path.Combine(run.RunDirectory, "Level1", "data", name)).Root;

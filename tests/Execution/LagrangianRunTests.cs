@@ -4,10 +4,8 @@ using BriraTra.Selnoren.Mohid.Project;
 using OndeoSystems.Em2s;
 using OndeoSystems.Em2s.TimeSeries;
 using OndeoSystems.Influx.Configuration;
-using OndeoSystems.Influx.Em2sExtensions.Hierarchies;
 using OndeoSystems.Influx.Execution;
 using OndeoSystems.Influx.Execution.TasksManagement;
-using Suez.Em2s.Application.BuildingBlocks.Modularity;
 using Xunit;
 
 namespace BriraTra.Selnoren.Mohid.Tests.Execution
@@ -33,7 +31,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             var first = host.RunFirst(RunHost.FirstTime);
             var second = host.Run(SecondTime);
 
-            var run = RunFirst(host, task, host.Model, SecondTime);
+            var run = host.RunFirst(task, host.Model, SecondTime);
 
             Assert.True(run.Success, run.Errors);
             DateTime start = SecondTime.AddHours(-16), end = SecondTime.AddHours(12);
@@ -62,7 +60,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             var task = LagrangianTask(host, host.Model);
             host.RunFirst(RunHost.FirstTime);
 
-            var error = Assert.Throws<NotSupportedException>(() => RunFirst(host, task, host.Model, SecondTime));
+            var error = Assert.Throws<NotSupportedException>(() => host.RunFirst(task, host.Model, SecondTime));
 
             Assert.Equal(ExecutionResources.NotEnoughtEulerianRuns, error.Message);
             var run = host.Executions().Last();
@@ -72,13 +70,13 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
         }
 
         [Fact]
-        public void StandaloneRunWritesItsEulerianForcingFileAndEndsSuccessful()
+        public void StandaloneRunWritesItsEulerianForcingFileLeavesOutDischargesWithoutFlowAndEndsSuccessful()
         {
             using var host = new RunHost();
             var (model, domain) = ImportStandalone(host);
             var task = LagrangianTask(host, model);
 
-            var run = RunFirst(host, task, model, RunHost.FirstTime);
+            var run = host.RunFirst(task, model, RunHost.FirstTime);
 
             Assert.True(run.Success, run.Errors);
             string forcing = Path.Combine(run.RunDirectory, "InputData", "eulerian_forcing_water_level-Plume.hdf");
@@ -88,18 +86,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             // The imposed water level comes back as the domain's water level.
             var level = Series(host, domain, MohidVariableType.WaterLevel, MohidResultType.Eulerian).DataSamples.Single(s => s.Time == RunHost.FirstTime);
             Assert.Equal(WaterLevel(RunHost.FirstTime), level.Value.Values[0, 0]!.Value, 5);
-        }
-
-        [Fact]
-        public void LagrangianDischargesWithoutFlowAreLeftOutOfTheRun()
-        {
-            using var host = new RunHost();
-            var (model, domain) = ImportStandalone(host);
-            var task = LagrangianTask(host, model);
-
-            var run = RunFirst(host, task, model, RunHost.FirstTime);
-
-            Assert.True(run.Success, run.Errors);
+            // Only "Beach outfall" has a flow: it alone releases particles.
             var origins = new MohidDataFile(Path.Combine(run.RunDirectory, "Plume", "data", "Lagrangian_1.dat")).Root.GetSections("Origin_Clone");
             Assert.Equal(["Beach outfall"], origins.Select(o => o.GetAttribute("ORIGIN_NAME").StringValue));
             var particles = Series(host, domain, MohidVariableType.NumberOfParticules, MohidResultType.Lagrangian).DataSamples.Last().Value.Values;
@@ -112,21 +99,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
         {
             ((IMohidModelLagrangian)model).LagrangianRunConfiguration.InfluxScheduler.Enable = true;
             host.Host.Store.SaveChanges();
-            var tasks = new TaskRegistrationService();
-            host.Host.Module.Starting(new ExecutionApplicationModuleContext(host.Host.Store)
-                                      .AddService<ITaskRegistrationService>(tasks)
-                                      .AddService<IHierarchyGroupProvider>(new HierarchyGroupProvider())
-                                      .AddService<IModelExecutionRepository>(host.Repository));
-            return tasks.Tasks.Single(t => t.Name == MohidResources.TaskNameLagrangian.FormatCurrentCulture(model.Name)).Task;
-        }
-
-        /// <summary>A model's first particle run: a user's run with the task's default options (a cold start).</summary>
-        private static MohidModelExecution RunFirst(RunHost host, ITaskWithUserOptions task, MohidModel model, DateTime time)
-        {
-            var parameters = (MohidRunUserParameters)task.GetUserRunDefaultOptions();
-            parameters.TimeOfForecast = time;
-            task.Execute(host.Context(time, parameters));
-            return host.Repository.GetModelExecution<MohidModelExecution>(new ModelExecutionCriteria(model, DateTime.MinValue, DateTime.MaxValue, false)).Last();
+            return host.Host.Start(host.Repository).Tasks.Single(t => t.Name == MohidResources.TaskNameLagrangian.FormatCurrentCulture(model.Name)).Task;
         }
 
         private static SpatialTimeSeries Series(RunHost host, MohidDomain domain, MohidVariableType variable, MohidResultType result) =>
@@ -158,7 +131,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             SpatialTimeSeries Field(string name, Func<DateTime, double> value)
             {
                 var series = new SpatialTimeSeries { Name = name, SpatialGrid = domain.Grid };
-                series.SaveDataSamples(hours.Select(t => new DataSample<SpatialField>(t, new SpatialField(domain.Grid, Fill(domain.Grid, value(t))))), start);
+                series.SaveDataSamples(hours.Select(t => RunHost.Field(domain.Grid, t, _ => value(t))), start);
                 host.Host.Store.Add(series);
                 return series;
             }
@@ -167,21 +140,6 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             input.TimeSeries = Field("Plume water level", WaterLevel);
             input.GridNodeDepthTimeSeries = Field("Plume surface node depth", t => -WaterLevel(t));
             return (model, domain);
-        }
-
-        private static double?[,] Fill(SpatialGrid grid, double value)
-        {
-            var rectangular = (RectangularSpatialGrid)grid;
-            var field = new double?[rectangular.Rows, rectangular.Columns];
-            for (int row = 0; row < rectangular.Rows; row++)
-            {
-                for (int column = 0; column < rectangular.Columns; column++)
-                {
-                    field[row, column] = value;
-                }
-            }
-
-            return field;
         }
     }
 }

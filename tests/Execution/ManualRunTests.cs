@@ -16,7 +16,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             using var host = new RunHost();
             InfluxEnvironment.NetShareDataDirectory = host.Host.DataDirectory;
             var parameters = (MohidRunUserParameters)host.Task.GetUserRunDefaultOptions();
-            var time = parameters.TimeOfForecast;
+            var time = parameters.TimeOfForecast = RunHost.FirstTime;
             parameters.ForecastHours++;
             parameters.Options.ConfiguredDischarges.Single(d => d.Name == "Outfall").IsEnabled = false;
             parameters.Options.ManualDischarges.Add(new UserDischarge
@@ -27,7 +27,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             parameters.Options.UseRemoteExecution = true;
             parameters.Options.RemoteNodeName = "node-7";
 
-            var run = host.Run(DateTime.UtcNow, parameters);
+            var run = host.Run(time, parameters);
 
             Assert.True(run.Success, run.Errors);
             Assert.Equal(TimeSpan.FromHours(13), run.Forecast);
@@ -71,7 +71,8 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             var outfall = parameters.Options.ConfiguredDischarges.Single(d => d.Name == "Outfall");
             outfall.OverrideDefaultSetting = true;
             outfall.Flow = 2.5;
-            host.Run(DateTime.UtcNow, parameters);
+            parameters.TimeOfForecast = RunHost.FirstTime;
+            host.Run(RunHost.FirstTime, parameters);
 
             host.Model.EulerianDischarges.Remove(host.Model.EulerianDischarges.Single(d => d.Name == "River"));
             var spillway = new MohidEulerianDischarge { Name = "Spillway" };
@@ -108,12 +109,14 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
         public void ContinuousScheduleAfterARecentRunWithMoreThanAnHourOfForecastRunsTheHindcastOnly()
         {
             using var host = new RunHost();
-            host.RunFirst(RunHost.FirstTime);
+            // A day's period: the window searched for a recent run starts at the day's start, which the module takes in local time.
+            var dayStart = TimeZoneInfo.ConvertTimeToUtc(new DateTime(2024, 3, 1), TimeZoneInfo.Local);
+            var first = dayStart.AddHours(12).RoundDate(TimeSpan.FromHours(1));
+            host.RunFirst(first);
             host.Model.EulerianRunConfiguration.ContiniousSchedule.Enable = true;
-            // A day's period: the window searched for a recent run starts at midnight (local time).
             host.Model.EulerianRunConfiguration.InfluxScheduler.Period = new PeriodSpan(24, PeriodSpanUnit.Hour);
 
-            var run = host.Run(RunHost.FirstTime.AddHours(1));
+            var run = host.Run(first.AddHours(1));
 
             Assert.True(run.Success, run.Errors);
             Assert.Equal(TimeSpan.FromHours(1), run.Hindcast);

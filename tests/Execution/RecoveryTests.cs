@@ -47,7 +47,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
 
             Assert.False(run.Success);
             Assert.NotNull(run.SystemEndTime);
-            Assert.Equal(JobState.Cancelled, new RemoteProcess(new RemoteProcessInformation(run.ExecutionMachine, "NOPROFILE", run.RunDirectory)).AttachToExistingJob(run.JobIdentifier).State);
+            Assert.Equal(JobState.Cancelled, State(run));
             Assert.Equal(faultSamples, host.Model.FaultSamples.Count());
         }
 
@@ -74,10 +74,10 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
         private static MohidModelExecution CancelWhileRunning(RunHost host, bool byUser)
         {
             var profile = RemoteProcess.Profiles[string.Empty];
-            RemoteProcess.Profiles[string.Empty] = new ExecutableProfile(profile.FileName, profile.Arguments + " --step-delay 40");
+            RemoteProcess.Profiles[string.Empty] = new ExecutableProfile(profile.FileName, profile.Arguments + " --step-delay 150");
             var context = host.Context(Time);
             var running = System.Threading.Tasks.Task.Run(() => host.Task.Execute(context));
-            Assert.True(SpinWait.SpinUntil(() => host.Executions().Any(e => e.SystemEndTime == null && e.JobIdentifier > 0), TimeSpan.FromSeconds(30)));
+            Assert.True(SpinWait.SpinUntil(() => host.Executions().Any(e => e.SystemEndTime == null && e.JobIdentifier > 0 && State(e) == JobState.Running), TimeSpan.FromSeconds(30)));
             RemoteProcess.Profiles[string.Empty] = profile;
 
             context.Cancel(byUser);
@@ -93,5 +93,8 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
 
             return host.Executions().Last();
         }
+
+        private static JobState State(MohidModelExecution run) =>
+            new RemoteProcess(new RemoteProcessInformation(run.ExecutionMachine, "NOPROFILE", run.RunDirectory)).AttachToExistingJob(run.JobIdentifier).State;
     }
 }

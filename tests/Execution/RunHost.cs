@@ -3,10 +3,8 @@ using OndeoSystems.ComputeManager.Client;
 using OndeoSystems.ComputeManager.Node;
 using OndeoSystems.Em2s;
 using OndeoSystems.Em2s.TimeSeries;
-using OndeoSystems.Influx.Em2sExtensions.Hierarchies;
 using OndeoSystems.Influx.Execution;
 using OndeoSystems.Influx.Execution.TasksManagement;
-using Suez.Em2s.Application.BuildingBlocks.Modularity;
 
 namespace BriraTra.Selnoren.Mohid.Tests.Execution
 {
@@ -30,13 +28,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             Model.WaterProperties.Temperature.SaveSpatialData = true;
             Model.EulerianRunConfiguration.InfluxScheduler.Enable = true;
             Host.Store.SaveChanges();
-
-            var tasks = new TaskRegistrationService();
-            Host.Module.Starting(new ExecutionApplicationModuleContext(Host.Store)
-                                 .AddService<ITaskRegistrationService>(tasks)
-                                 .AddService<IHierarchyGroupProvider>(new HierarchyGroupProvider())
-                                 .AddService<IModelExecutionRepository>(Repository));
-            Task = tasks.Tasks.Single(t => t.Name == MohidResources.TaskNameEulerian.FormatCurrentCulture(Model.Name)).Task;
+            Task = Host.Start(Repository).Tasks.Single(t => t.Name == MohidResources.TaskNameEulerian.FormatCurrentCulture(Model.Name)).Task;
         }
 
         public TestHost Host { get; } = new();
@@ -49,13 +41,21 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
 
         public ITaskWithUserOptions Task { get; }
 
-        /// <summary>The first run of a model: a user's run with the task's default options (a cold start of all domains).</summary>
-        public MohidModelExecution RunFirst(DateTime time)
+        /// <summary>
+        /// A model's first run by its task: a user's run at the time with the task's default options (a cold
+        /// start of all domains) and the user's changes; returns the execution it recorded.
+        /// </summary>
+        public MohidModelExecution RunFirst(ITaskWithUserOptions task, MohidModel model, DateTime time, Action<MohidRunUserParameters>? change = null)
         {
-            var parameters = (MohidRunUserParameters)Task.GetUserRunDefaultOptions();
+            var parameters = (MohidRunUserParameters)task.GetUserRunDefaultOptions();
             parameters.TimeOfForecast = time;
-            return Run(time, parameters);
+            change?.Invoke(parameters);
+            task.Execute(Context(time, parameters));
+            return Executions(model).Last();
         }
+
+        /// <summary>The sample model's first Eulerian run.</summary>
+        public MohidModelExecution RunFirst(DateTime time, Action<MohidRunUserParameters>? change = null) => RunFirst(Task, Model, time, change);
 
         /// <summary>Runs the task as the scheduler does at the time; returns the execution it recorded.</summary>
         public MohidModelExecution Run(DateTime time, TaskUserParameters parameters = null)
@@ -67,9 +67,9 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
         public InfluxTaskExecutionContext Context(DateTime time, TaskUserParameters parameters = null) =>
             new(time, Repository, Dispatchers, Host.Store) { Parameters = parameters };
 
-        /// <summary>All the model's recorded executions, by forecast time.</summary>
-        public List<MohidModelExecution> Executions() =>
-            Repository.GetModelExecution<MohidModelExecution>(new ModelExecutionCriteria(Model, DateTime.MinValue, DateTime.MaxValue, false)).ToList();
+        /// <summary>All the recorded executions of the model (the sample model unless given), by forecast time.</summary>
+        public List<MohidModelExecution> Executions(MohidModel? model = null) =>
+            Repository.GetModelExecution<MohidModelExecution>(new ModelExecutionCriteria(model ?? Model, DateTime.MinValue, DateTime.MaxValue, false)).ToList();
 
         /// <summary>Gives the first discharge's flow a series of hourly samples, as a user links one; returns the discharge's name.</summary>
         public string LinkFlowSeries(DateTime start, int hours)
@@ -80,6 +80,21 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             Host.Store.Add(series);
             discharge.Flow.Inputs.Add(new MohidDischargeInputSeries { TimeSeries = series });
             return discharge.Name;
+        }
+
+        /// <summary>A sample at the time of a field on the grid whose cells hold the value of their column.</summary>
+        public static DataSample<SpatialField> Field(SpatialGrid grid, DateTime time, Func<int, double> value)
+        {
+            var values = new double?[grid.Rows, grid.Columns];
+            for (int row = 0; row < grid.Rows; row++)
+            {
+                for (int column = 0; column < grid.Columns; column++)
+                {
+                    values[row, column] = value(column);
+                }
+            }
+
+            return new DataSample<SpatialField>(time, new SpatialField(grid, values));
         }
 
         public void Dispose() => Host.Dispose();

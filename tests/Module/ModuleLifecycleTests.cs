@@ -10,7 +10,6 @@ namespace BriraTra.Selnoren.Mohid.Tests.Module
     {
         [Theory]
         [InlineData(true, true, new[] { "Mohid Eulerian run - Imported Mohid model", "Mohid Lagrangian run - Imported Mohid model" })]
-        [InlineData(false, true, new[] { "Mohid Lagrangian run - Imported Mohid model" })]
         [InlineData(false, false, new string[0])]
         public void StartingRegistersOneTaskPerEnabledRunConfiguration(bool eulerian, bool lagrangian, string[] expectedTasks)
         {

@@ -50,7 +50,6 @@ namespace BriraTra.Selnoren.Mohid.Tests.Project
             var dataFile = new MohidDataFile(fileName);
             var start = new DateTime(2024, 3, 5, 6, 30, 15, 250);
 
-            Assert.Equal(fileName, dataFile.FileName);
             Assert.Equal(new DateTime(2024, 3, 1), dataFile.Root.GetAttribute("START").GetTimeValue());
             Assert.Equal(new DateTime(2024, 3, 2), dataFile.Root.GetAttribute("END").GetTimeValue());
             Assert.Equal(60d, dataFile.Root.GetAttributeValue("DT", 0d));

@@ -11,10 +11,6 @@ namespace OndeoSystems.Em2s
             cells = new SpatialCellType[rows, columns];
         }
 
-        public int Rows => cells.GetLength(0);
-
-        public int Columns => cells.GetLength(1);
-
         public SpatialCellType this[int row, int column]
         {
             get => cells[row, column];

@@ -7,12 +7,6 @@ namespace OndeoSystems.Em2s
     {
         public LocalizableDisplayNameAttribute(Type resourceType, string resourceName)
         {
-            ResourceType = resourceType;
-            ResourceName = resourceName;
         }
-
-        public Type ResourceType { get; }
-
-        public string ResourceName { get; }
     }
 }

@@ -7,9 +7,6 @@ namespace OndeoSystems.Em2s
     {
         public PositiveValueAttribute(bool allowZero)
         {
-            AllowZero = allowZero;
         }
-
-        public bool AllowZero { get; }
     }
 }

@@ -18,6 +18,6 @@ namespace OndeoSystems.Influx
 
         /// <summary>Returns the names (not the paths) of the folders directly inside the folder.</summary>
         public static IEnumerable<string> GetSubDirectories(string directory) =>
-            Directory.GetDirectories(directory).Select(Path.GetFileName);
+            Directory.GetDirectories(directory).Select(d => Path.GetFileName(d));
     }
 }

@@ -19,14 +19,13 @@ namespace OndeoSystems.ComputeManager.Client
     {
         private static readonly Dictionary<int, Job> Jobs = [];
         private static int lastJobId;
+        private readonly RemoteProcessInformation information;
         private Job job;
 
         public RemoteProcess(RemoteProcessInformation information)
         {
-            Information = information;
+            this.information = information;
         }
-
-        public RemoteProcessInformation Information { get; }
 
         /// <summary>Gets or sets the node address format, {0} being the server name.</summary>
         public static string ConnectionUrlTemplate { get; set; }
@@ -45,14 +44,14 @@ namespace OndeoSystems.ComputeManager.Client
         /// <summary>Starts the program of the profile in the directory and returns the job's status.</summary>
         public JobStatus StartRemoteExecution(string jobName, string description, string applicationName)
         {
-            if (!Profiles.TryGetValue(Information.ExecutableProfileName ?? string.Empty, out var profile))
+            if (!Profiles.TryGetValue(information.ExecutableProfileName ?? string.Empty, out var profile))
             {
-                throw new InvalidOperationException($"The compute node '{Information.Server}' has no executable profile '{Information.ExecutableProfileName}'.");
+                throw new InvalidOperationException($"The compute node '{information.Server}' has no executable profile '{information.ExecutableProfileName}'.");
             }
 
             lock (Jobs)
             {
-                job = new Job(++lastJobId, profile, Information.Directory, Information.MaxExecutingDelay);
+                job = new Job(++lastJobId, profile, information.Directory, information.MaxExecutingDelay);
                 Jobs.Add(job.Id, job);
             }
 
@@ -66,7 +65,7 @@ namespace OndeoSystems.ComputeManager.Client
             {
                 if (!Jobs.TryGetValue(jobId, out job))
                 {
-                    throw new InvalidOperationException($"The compute node '{Information.Server}' has no job {jobId}.");
+                    throw new InvalidOperationException($"The compute node '{information.Server}' has no job {jobId}.");
                 }
             }
 

@@ -15,9 +15,6 @@ namespace OndeoSystems.Em2s.TimeSeries
         /// <summary>Gets the samples in time order.</summary>
         public IEnumerable<DataSample<T>> DataSamples => samples.Values;
 
-        /// <summary>Gets the time of forecast given with the last saved samples; null before any save.</summary>
-        public DateTime? TimeOfForecast { get; private set; }
-
         /// <summary>Gets or sets the source that computes this series; it saves its samples here.</summary>
         public ModelDataSource<T> Source
         {
@@ -32,15 +29,13 @@ namespace OndeoSystems.Em2s.TimeSeries
             }
         }
 
-        /// <summary>Adds the samples; a sample at a time already present replaces it.</summary>
+        /// <summary>Adds the samples; a sample at a time already present replaces it. The time of forecast is not kept.</summary>
         public void SaveDataSamples(IEnumerable<DataSample<T>> dataSamples, DateTime timeOfForecast)
         {
             foreach (var sample in dataSamples)
             {
                 samples[sample.Time] = sample;
             }
-
-            TimeOfForecast = timeOfForecast;
         }
     }
 }

@@ -10,7 +10,6 @@ namespace OndeoSystems.Influx.Configuration
         private readonly List<EntityBase> added = [];
         private readonly List<EntityBase> updated = [];
         private readonly List<Guid> deleted = [];
-        private readonly List<string> messages = [];
 
         public ImportContext(IConfigurationApplication application)
         {
@@ -21,8 +20,6 @@ namespace OndeoSystems.Influx.Configuration
         public IEnumerable<EntityBase> AllEntities => application.Entities.Where(e => !deleted.Contains(e.Id)).Concat(added);
 
         public string WorkingDirectory => application.WorkingDirectory;
-
-        public IReadOnlyList<string> Messages => messages;
 
         public void AddEntity(EntityBase entity) => added.Add(entity);
 
@@ -44,7 +41,10 @@ namespace OndeoSystems.Influx.Configuration
             }
         }
 
-        public void ReportMessage(string message) => messages.Add(message);
+        /// <summary>The messages are not kept by this stand-in.</summary>
+        public void ReportMessage(string message)
+        {
+        }
 
         public IEnumerable<EntityBase> GetAddedEntities() => added;
 

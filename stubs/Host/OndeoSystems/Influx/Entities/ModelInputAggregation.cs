@@ -4,7 +4,6 @@ namespace OndeoSystems.Influx.Entities
     /// <summary>How a model input combines samples over each time step.</summary>
     public enum ModelInputAggregation
     {
-        None,
-        Average
+        None
     }
 }

@@ -4,7 +4,6 @@ namespace OndeoSystems.Influx.Entities
     /// <summary>How a model input fills the times between samples.</summary>
     public enum ModelInputInterpolation
     {
-        None,
-        Linear
+        None
     }
 }

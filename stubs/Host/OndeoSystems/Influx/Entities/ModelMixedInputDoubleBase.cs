@@ -37,13 +37,11 @@ namespace OndeoSystems.Influx.Entities
             InputCollection.Select(i => i.TimeSeries).OfType<SpatialTimeSeries>().FirstOrDefault()?.SpatialGrid;
 
         /// <summary>
-        /// Samples the scalar series given over the query's window (linearly between samples when
-        /// <see cref="InterpolationType"/> is linear); the default value when none is given, and where
-        /// they have no value when <see cref="UseDefaultvalue"/>.
+        /// Samples the scalar series given over the query's window; the default value when none is
+        /// given, and where they have no value when <see cref="UseDefaultvalue"/>.
         /// </summary>
         public DataSample<double>[] GetScalarDataSamples(ModelInputDataQuery query) =>
-            ModelInputSampling.Sample(InputCollection.Select(i => i.TimeSeries).OfType<DataTimeSeries<double>>().ToList(), DefaultValue, UseDefaultvalue, query, Aggregation,
-                                      InterpolationType == ModelInputInterpolation.Linear ? (a, b, f) => a + (b - a) * f : null);
+            ModelInputSampling.Sample(InputCollection, DefaultValue, UseDefaultvalue, query);
 
         /// <summary>As <see cref="GetScalarDataSamples(ModelInputDataQuery)"/>; the name is for messages.</summary>
         public DataSample<double>[] GetScalarDataSamples(ModelInputDataQuery query, string name) => GetScalarDataSamples(query);
@@ -53,28 +51,8 @@ namespace OndeoSystems.Influx.Entities
         /// the default value when <see cref="ReplaceGridNullValuesByDefault"/>; none when no spatial
         /// series is given.
         /// </summary>
-        public DataSample<SpatialField>[] GetSpatialDataSamples(ModelInputDataQuery query)
-        {
-            var series = InputCollection.Select(i => i.TimeSeries).OfType<SpatialTimeSeries>().ToList<DataTimeSeries<SpatialField>>();
-            var samples = series.Count == 0 ? [] : ModelInputSampling.Sample<SpatialField>(series, null!, false, query, Aggregation);
-            if (!ReplaceGridNullValuesByDefault)
-            {
-                return samples;
-            }
-
-            return samples.Select(s =>
-            {
-                var values = (double?[,])s.Value.Values.Clone();
-                for (int row = 0; row < values.GetLength(0); row++)
-                {
-                    for (int column = 0; column < values.GetLength(1); column++)
-                    {
-                        values[row, column] ??= DefaultValue;
-                    }
-                }
-
-                return new DataSample<SpatialField>(s.Time, new SpatialField(s.Value.Grid, values));
-            }).ToArray();
-        }
+        public DataSample<SpatialField>[] GetSpatialDataSamples(ModelInputDataQuery query) =>
+            ModelInputSampling.SampleSpatial<SpatialField, double>(InputCollection, DefaultValue, ReplaceGridNullValuesByDefault, query,
+                                                                  f => f.Values, (f, values) => new SpatialField(f.Grid, values));
     }
 }

@@ -39,15 +39,11 @@ namespace OndeoSystems.Influx.Entities
             Inputs.Select(i => i.TimeSeries).OfType<SpatialVector2DTimeSeries>().FirstOrDefault()?.SpatialGrid;
 
         /// <summary>
-        /// Samples the vector series given over the query's window (linearly between samples when
-        /// <see cref="InterpolationType"/> is linear); the default value when none is given, and where
-        /// they have no value when <see cref="UseDefaultvalue"/>.
+        /// Samples the vector series given over the query's window; the default value when none is
+        /// given, and where they have no value when <see cref="UseDefaultvalue"/>.
         /// </summary>
         public DataSample<Vector2D>[] GetScalarDataSamples(ModelInputDataQuery query) =>
-            ModelInputSampling.Sample(Inputs.Select(i => i.TimeSeries).OfType<DataTimeSeries<Vector2D>>().ToList(), DefaultValue, UseDefaultvalue, query, Aggregation,
-                                      InterpolationType == ModelInputInterpolation.Linear
-                                          ? (a, b, f) => new Vector2D(a.X + (b.X - a.X) * f, a.Y + (b.Y - a.Y) * f)
-                                          : null);
+            ModelInputSampling.Sample(Inputs, DefaultValue, UseDefaultvalue, query);
 
         /// <summary>As <see cref="GetScalarDataSamples(ModelInputDataQuery)"/>; the name is for messages.</summary>
         public DataSample<Vector2D>[] GetScalarDataSamples(ModelInputDataQuery query, string name) => GetScalarDataSamples(query);
@@ -57,28 +53,8 @@ namespace OndeoSystems.Influx.Entities
         /// the default value when <see cref="ReplaceGridNullValuesByDefaultValue"/>; none when no
         /// spatial series is given.
         /// </summary>
-        public DataSample<SpatialVector2DField>[] GetSpatialDataSamples(ModelInputDataQuery query)
-        {
-            var series = Inputs.Select(i => i.TimeSeries).OfType<SpatialVector2DTimeSeries>().ToList<DataTimeSeries<SpatialVector2DField>>();
-            var samples = series.Count == 0 ? [] : ModelInputSampling.Sample<SpatialVector2DField>(series, null!, false, query, Aggregation);
-            if (!ReplaceGridNullValuesByDefaultValue)
-            {
-                return samples;
-            }
-
-            return samples.Select(s =>
-            {
-                var values = (Vector2D?[,])s.Value.Values.Clone();
-                for (int row = 0; row < values.GetLength(0); row++)
-                {
-                    for (int column = 0; column < values.GetLength(1); column++)
-                    {
-                        values[row, column] ??= DefaultValue;
-                    }
-                }
-
-                return new DataSample<SpatialVector2DField>(s.Time, new SpatialVector2DField(s.Value.Grid, values));
-            }).ToArray();
-        }
+        public DataSample<SpatialVector2DField>[] GetSpatialDataSamples(ModelInputDataQuery query) =>
+            ModelInputSampling.SampleSpatial<SpatialVector2DField, Vector2D>(Inputs, DefaultValue, ReplaceGridNullValuesByDefaultValue, query,
+                                                                            f => f.Values, (f, values) => new SpatialVector2DField(f.Grid, values));
     }
 }

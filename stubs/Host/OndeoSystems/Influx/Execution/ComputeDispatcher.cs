@@ -8,21 +8,14 @@ namespace OndeoSystems.Influx.Execution
     {
         private readonly List<(ITimeSeriesBase TimeSeries, DateTime StartTime, DateTime EndTime, DateTime? TimeOfForecast)> computes = [];
 
-        public ComputeDispatcher(string modelName)
-        {
-            ModelName = modelName;
-        }
-
-        public string ModelName { get; }
-
         /// <summary>Gets the computations appended, in order.</summary>
         public IReadOnlyList<(ITimeSeriesBase TimeSeries, DateTime StartTime, DateTime EndTime, DateTime? TimeOfForecast)> Computes => computes;
-
-        public bool IsDisposed { get; private set; }
 
         public void AppendCompute(ITimeSeriesBase timeSeries, DateTime startTime, DateTime endTime, DateTime? timeOfForecast) =>
             computes.Add((timeSeries, startTime, endTime, timeOfForecast));
 
-        public void Dispose() => IsDisposed = true;
+        public void Dispose()
+        {
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace OndeoSystems.Influx.Execution
 
         public IComputeDispatcher Create(string modelName)
         {
-            var dispatcher = new ComputeDispatcher(modelName);
+            var dispatcher = new ComputeDispatcher();
             dispatchers.Add(dispatcher);
             return dispatcher;
         }

@@ -8,8 +8,8 @@ namespace OndeoSystems.Influx.Execution
     public abstract class ModelExecution<T> : ModelExecutionBase
         where T : Model
     {
+        /// <summary>The name of the kind of execution is not kept by this stand-in.</summary>
         protected ModelExecution(string kind)
-            : base(kind)
         {
         }
 

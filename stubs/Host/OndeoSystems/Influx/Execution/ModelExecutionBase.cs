@@ -13,14 +13,6 @@ namespace OndeoSystems.Influx.Execution
     /// </summary>
     public abstract class ModelExecutionBase
     {
-        protected ModelExecutionBase(string kind)
-        {
-            Kind = kind;
-        }
-
-        /// <summary>Gets the name of this kind of execution.</summary>
-        public string Kind { get; }
-
         /// <summary>Gets or sets the identifier the repository gives the execution.</summary>
         public int Id { get; set; }
 

@@ -3,49 +3,38 @@ using System.Collections.ObjectModel;
 
 namespace OndeoSystems.Influx.Execution
 {
-    /// <summary>Progress of a task: the current operation, a percentage and weighted sub-tasks.</summary>
+    /// <summary>Progress of a task and its sub-tasks; what is reported is not kept by this stand-in.</summary>
     public class TaskProgress
     {
-        public TaskProgress(string name, double weight = 1)
+        public TaskProgress(string name)
         {
             Name = name;
-            Weight = weight;
         }
 
         public string Name { get; }
 
-        /// <summary>Gets the share of the parent task this sub-task stands for, relative to its siblings.</summary>
-        public double Weight { get; }
-
-        public double Percent { get; private set; }
-
-        /// <summary>Gets the last operation or message reported; null before any.</summary>
-        public string Operation { get; private set; }
-
-        public bool IsEnded { get; private set; }
-
         public Collection<TaskProgress> SubTasks { get; } = [];
 
-        public void ReportOperation(string operation) => Operation = operation;
+        public void ReportOperation(string operation)
+        {
+        }
 
-        public void ReportProgress(double percent) => Percent = percent;
+        public void ReportProgress(double percent)
+        {
+        }
 
         public void ReportProgress(double percent, string message)
         {
-            Percent = percent;
-            Operation = message;
         }
 
-        /// <summary>Marks the task as ended at 100 percent.</summary>
         public void ReportEnd()
         {
-            Percent = 100;
-            IsEnded = true;
         }
 
+        /// <summary>Adds a sub-task; its weight among its siblings is not kept.</summary>
         public TaskProgress CreateSubTask(string name, double weight)
         {
-            var subTask = new TaskProgress(name, weight);
+            var subTask = new TaskProgress(name);
             SubTasks.Add(subTask);
             return subTask;
         }

@@ -9,8 +9,6 @@ namespace OndeoSystems.Influx.Hierarchies
     {
         private readonly List<(StandardHierarchies Hierarchy, IHierarchyBuilderExtender Extender)> extenders = [];
 
-        public IReadOnlyList<(StandardHierarchies Hierarchy, IHierarchyBuilderExtender Extender)> Extenders => extenders;
-
         public void RegisterHierarchyExtender(StandardHierarchies hierarchy, IHierarchyBuilderExtender extender) =>
             extenders.Add((hierarchy, extender));
 

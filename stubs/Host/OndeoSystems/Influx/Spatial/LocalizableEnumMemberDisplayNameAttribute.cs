@@ -7,12 +7,6 @@ namespace OndeoSystems.Influx.Spatial
     {
         public LocalizableEnumMemberDisplayNameAttribute(Type resourceType, string resourceName)
         {
-            ResourceType = resourceType;
-            ResourceName = resourceName;
         }
-
-        public Type ResourceType { get; }
-
-        public string ResourceName { get; }
     }
 }

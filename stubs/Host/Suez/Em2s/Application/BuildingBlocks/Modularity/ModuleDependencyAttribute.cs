@@ -7,9 +7,6 @@ namespace Suez.Em2s.Application.BuildingBlocks.Modularity
     {
         public ModuleDependencyAttribute(Type moduleType)
         {
-            ModuleType = moduleType;
         }
-
-        public Type ModuleType { get; }
     }
 }

@@ -7,8 +7,6 @@ namespace Suez.Em2s.Configuration.Services.ConfigurationTree
         private readonly ConfigurationTreeNode modelsNode = new("Models");
         private readonly Dictionary<Type, TypeHierarchy> hierarchies = [];
 
-        public ConfigurationTreeNode ModelsNode => modelsNode;
-
         public IReadOnlyCollection<TypeHierarchy> Hierarchies => hierarchies.Values;
 
         public ConfigurationTreeNode GetModelsNode() => modelsNode;

@@ -14,16 +14,10 @@ namespace Suez.Em2s.Configuration.Services.ConfigurationTree
 
         public Type EntityType { get; }
 
-        /// <summary>Gets whether the entities are shown in their hierarchy rather than as a flat list.</summary>
-        public bool HierarchicalMode { get; private set; }
-
         public static EntityContainerNode Create<T>() => new(typeof(T));
 
-        public EntityContainerNode WithHierarchicalMode(bool hierarchicalMode)
-        {
-            HierarchicalMode = hierarchicalMode;
-            return this;
-        }
+        /// <summary>Whether the entities are shown in their hierarchy is not kept by this stand-in.</summary>
+        public EntityContainerNode WithHierarchicalMode(bool hierarchicalMode) => this;
 
         public EntityContainerNode WithDisplayName(LocalizableString displayName)
         {
