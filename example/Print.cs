@@ -58,7 +58,7 @@ namespace BriraTra.Selnoren.Mohid.Example
                 Line("    Lagrangian support", [domain.IsLagrangianSupported ? $"yes, modules {string.Join(", ", domain.LagrangianInfo.ActivatedModulesInfo)}" : "no"]);
             }
 
-            Line("  Eulerian discharges", model.EulerianDischarges.Select(d => $"{d.Name} at ({d.X}, {d.Y}) {d.DischargeLevel}, flow {d.Flow.DefaultValue}, salinity {d.Salinity.Value.DefaultValue}, temperature {d.Temperature.Value.DefaultValue}"));
+            Line("  Eulerian discharges", model.EulerianDischarges.Select(d => $"{d.Name} at ({d.X}, {d.Y}) {d.DischargeLevel}, flow {d.Flow.DefaultValue}, salinity {d.Salinity.Value.DefaultValue}, temperature {d.Temperature.Value.DefaultValue}, fecal coliforms {d.FecalColiforms.Value.DefaultValue}"));
             Line("  Bypasses", model.BypassDischarges.Select(d => $"{d.Name} in {d.Domain.Name}, cell ({d.BypassCellI}, {d.BypassCellJ}, {d.BypassCellK}) by ({d.BypassI}, {d.BypassJ}, {d.BypassK}) side {d.BypassSide}, flow {d.Flow.DefaultValue}"));
             Line("  Lagrangian origins", model.LagrangianDischarges.Select(d => $"{d.Name} at ({d.X}, {d.Y}) depth {d.Depth}, dilution {d.DilutionTimeMinutes} min"));
             Line("  Water property defaults", model.WaterProperties.AllProperties.Select(p => $"{p.Name} {p.DefaultValue}"));

@@ -897,7 +897,7 @@ namespace BriraTra.Selnoren.Mohid.Execution
                                 break;
                             case MohidVariableType.FecalColiforms:
                             case MohidVariableType.EscherichiaColi:
-                                var t90Info = (MohidWaterPropertyT90)mohidWaterProperty;
+                                var t90Info = mohidWaterProperty.VariableType == MohidVariableType.FecalColiforms ? this.model.WaterProperties.T90FecalColiforms : this.model.WaterProperties.T90EscherichiaColi;
                                 section.WriteAttribute("T90_VARIABLE", t90Info.IsT90Variable);
                                 section.WriteAttribute("T90_VAR_METHOD", t90Info.T90Method);
                                 section.WriteAttribute("OLD", false);

@@ -48,7 +48,7 @@ namespace BriraTra.Selnoren.Mohid.Project {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Error reading file {0} (line {1}) : {2}  .
+        ///   Looks up a localized string similar to Error reading file {0}.
         /// </summary>
         internal static string ErrorReadingFile {
             get {
@@ -165,7 +165,7 @@ namespace BriraTra.Selnoren.Mohid.Project {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Mismatched grid type definition between specificaton file and grid file. Specification mentions &apos;{0}&apos; instead of &apos;{1}&apos; for the grid.
+        ///   Looks up a localized string similar to Mismatched grid location definition &apos;{0}&apos; in grid file: an X and a Y value expected.
         /// </summary>
         internal static string GridImportMismatchedLocation {
             get {
@@ -237,7 +237,7 @@ namespace BriraTra.Selnoren.Mohid.Project {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Invalid data file parameter &apos;{0}&apos; in file &apos;{1}&apos;.
+        ///   Looks up a localized string similar to Invalid data file parameter - line {0}.
         /// </summary>
         internal static string InvalidDataFileParameter {
             get {
@@ -255,7 +255,7 @@ namespace BriraTra.Selnoren.Mohid.Project {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Invalid start block tag in file &apos;{0}&apos; - line {1} : &apos;{2}&apos;.
+        ///   Looks up a localized string similar to Invalid start block tag - line {0}.
         /// </summary>
         internal static string InvalidStartBlockTag {
             get {
@@ -318,7 +318,7 @@ namespace BriraTra.Selnoren.Mohid.Project {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Path &apos;{0}&apos; is not relative from &apos;{1}&apos; in &apos;{2}&apos;.
+        ///   Looks up a localized string similar to Path &apos;{0}&apos; is not relative.
         /// </summary>
         internal static string PathIsNotRelative {
             get {

@@ -17,6 +17,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
         {
             using var host = new RunHost();
             string discharge = host.LinkFlowSeries(RunHost.FirstTime.AddHours(-8), 36);
+            host.Model.WaterProperties.T90FecalColiforms.T90Method = 2;
             var first = host.RunFirst(RunHost.FirstTime);
 
             var run = host.Run(SecondTime);
@@ -41,6 +42,10 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             Assert.Contains("<BeginTimeSerie>", File.ReadAllText(flowFile));
             var discharges = new MohidDataFile(Path.Combine(run.RunDirectory, "Level1", "data", "Discharges_1.dat")).Root;
             Assert.Equal($"../../InputData/DISCHARGE_{discharge}.dat", discharges.GetSectionUsingNameValueAttribute(discharge).GetAttribute("DATA_BASE_FILE").StringValue);
+            // The fecal coliforms block takes its T90 settings from the model's T90 entry.
+            var coliforms = new MohidDataFile(Path.Combine(run.RunDirectory, "Level1", "data", "WaterProperties_1.dat")).Root.GetSectionUsingNameValueAttribute("fecal coliforms");
+            Assert.True(coliforms.GetAttributeValue("T90_VARIABLE", false));
+            Assert.Equal(2, coliforms.GetAttributeValue("T90_VAR_METHOD", 0));
 
             // 12 hours of hindcast and 12 of forecast at the hourly output interval.
             foreach (var domain in host.Host.Domains)
