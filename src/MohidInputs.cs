@@ -110,7 +110,7 @@ public class MohidInputs
         // default entry was removed.
         if (result == null)
         {
-            throw new NotSupportedException(StringHelper.FormatCurrentCulture(MohidResources.ForcingInputIsMissingForDomain, inputs.ToString(), domain.Name));
+            throw new NotSupportedException(StringHelper.FormatCurrentCulture(MohidResources.ForcingInputIsMissingForDomain, inputs.ToString(), domain?.Name));
         }
 
         return result;

@@ -74,8 +74,7 @@ public class MohidModelLagrangian : MohidModel, IMohidModelLagrangian
                                                   .Where(d => d.ModelId == Id)
                                                   .ToList())
             {
-                // The check compares DomainReference.Id with the model's Id, not the domain's.
-                if (LangragianEulerianInputs.FirstOrDefault(d => d.DomainReference.Id == Id) == null)
+                if (LangragianEulerianInputs.FirstOrDefault(d => d.DomainReference.Id == domain.Id) == null)
                 {
                     LangragianEulerianInputs.Add(new MohidLangragianEulerianInputs
                     {

@@ -30,9 +30,9 @@ namespace BriraTra.Selnoren.Mohid
     public string Name { get; set; }
 
     /// <summary>
-    /// Not a DataMember, so it is not carried by the data contract and keeps the constructor value
-    /// when a deserializer does not run the constructor.
+    /// A DataMember, so a deserializer that does not run the constructor still restores it.
     /// </summary>
+    [DataMember]
     [ConfigurationPersistable]
     public MohidVariableType VariableType { get; set; }
 

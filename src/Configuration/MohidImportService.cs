@@ -577,9 +577,8 @@ namespace BriraTra.Selnoren.Mohid.Configuration
                 else
                 {
                     domain.IsLagrangianSupported = false;
-                    // ActivatedWaterProperties in the Lagrangian info is not reset here, so an
-                    // unsupported domain keeps whatever list it already had.
                     domain.LagrangianInfo.ActivatedModulesInfo = new();
+                    domain.LagrangianInfo.ActivatedWaterProperties = new();
                 }
             }
         }

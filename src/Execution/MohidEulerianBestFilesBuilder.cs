@@ -39,8 +39,10 @@ public class MohidEulerianBestFilesBuilder {
     private MohidEulerianBestFiles EulerianBestFiles => startInfo.EulerianBestFiles!;
 
     public void BuildBestFiles(TaskProgress progress, IModelExecutionRepository modelExecutionRepository) {
-        // Replaced on every call, so files from an earlier build are not carried over.
+        // Replaced on every call, so files and chronicles from an earlier build are not carried
+        // over.
         startInfo.EulerianBestFiles = new MohidEulerianBestFiles();
+        chronicles.Clear();
 
         var eulerianRuns = GetEulerianRuns(modelExecutionRepository);
         // Chronicles must be built before the HDF files, because both file builders read only the
@@ -329,9 +331,9 @@ public class MohidEulerianBestFilesBuilder {
         }
 
         public DateTime[] GetTimes() {
-            // Throws if no variable was stored, such as when every property of a domain is
+            // Empty if no variable was stored, such as when every property of a domain is
             // inactive.
-            var result = data.Values.First().Select(d => d.Time).Order().ToArray();
+            var result = data.Values.FirstOrDefault()?.Select(d => d.Time).Order().ToArray() ?? [];
             return result;
         }
 

@@ -360,7 +360,7 @@ namespace BriraTra.Selnoren.Mohid.Execution
                         WorkingDirectory = directory
                     };
 
-                var process = new Process { StartInfo = consolidate };
+                using var process = new Process { StartInfo = consolidate };
 
                 if (!process.Start())
                 {
@@ -399,6 +399,10 @@ namespace BriraTra.Selnoren.Mohid.Execution
             // found by its id on the recorded machine.
             var remote =
                 new RemoteProcessInformation(machine, "NOPROFILE", runDirectory);
+
+            // Set here too, as after a restart no fresh run has set the static template yet.
+            RemoteProcess.ConnectionUrlTemplate = (MohidEnvironment.RemoteNodeUseSsl ? "https://{0}" : "http://{0}") +
+                (!string.IsNullOrEmpty(MohidEnvironment.RemoteNodePort) ? ":" + MohidEnvironment.RemoteNodePort + "/" : !MohidEnvironment.RemoteNodeUseSsl ? ":8252/" : string.Empty);
 
             remote.MaxExecutingDelay = this.GetExecutionTimeout();
 

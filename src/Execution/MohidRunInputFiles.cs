@@ -1204,13 +1204,15 @@ namespace BriraTra.Selnoren.Mohid.Execution
                     };
 
             // The variable map is checked against sections by name attribute. Sections missing for
-            // a mapped key are skipped silently.
-            if (domain.ProjectDomain.Modules.WaterProperties.IsEnabled)
+            // a mapped key are skipped silently. Nothing is written when the model has no Eulerian
+            // forcing inputs.
+            if (domain.ProjectDomain.Modules.WaterProperties.IsEnabled && langragianModel.LangragianEulerianInputs != null)
             {
                 var dataFile = new MohidDataFile(domain.ProjectDomain.Modules.WaterProperties.DataFileName);
                 this.TraceWriteFile(dataFile.FileName);
 
-                foreach (var input in langragianModel.LangragianEulerianInputs)
+                // An input with no domain applies to every domain.
+                foreach (var input in langragianModel.LangragianEulerianInputs.Where(i => i.Domain == null || i.Domain == domain.MohidDomain))
                 {
                     foreach (var item in input.Inputs.AllInputs)
                     {

@@ -68,10 +68,9 @@ internal class MohidRunOutputFiles
         var spatialProperties = model.WaterProperties.AllProperties.Where(c => c.SaveSpatialData).ToList();
         var projectsDomains = mohidProject.AllDomains.Where(d => d.Modules.WaterProperties.IsEnabled).ToList();
 
-        // At least 1 per domain, so with no selected properties the run still has a non-zero
-        // divisor for the particle count variable added below. With 3 properties and 2 enabled
-        // domains this gives 6.
-        int nPropertiesVariables = Math.Max(1, spatialProperties.Count) * projectsDomains.Count;
+        // At least 1 per domain, and the particle count variable added below is counted too. With
+        // 3 properties and 2 enabled domains this gives 6.
+        int nPropertiesVariables = Math.Max(1, spatialProperties.Count + (startInfo.IsLagrangianRun && model.Hydrodynamic.SaveNumberOfParticles ? 1 : 0)) * projectsDomains.Count;
         
         int currentVarOperation = 0;
     

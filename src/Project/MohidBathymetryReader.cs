@@ -280,7 +280,7 @@ namespace BriraTra.Selnoren.Mohid.Project
 
             // SingleOrDefault throws if GRID_ANGLE appears more than once; a missing angle leaves
             // the grid default.
-            MohidParameter gridAngleParameter = mohidFile.Parameters.SingleOrDefault(p => p.Name == "GRID_ANGLE");
+            MohidParameter gridAngleParameter = mohidFile.Parameters.SingleOrDefault(p => p.Name.Equals("GRID_ANGLE", StringComparison.InvariantCultureIgnoreCase));
             if (gridAngleParameter != null)
             {
                 // The angle is kept in degrees here, while the curvilinear builders convert it to
@@ -307,7 +307,7 @@ namespace BriraTra.Selnoren.Mohid.Project
                 VerticalIncrements = new System.Collections.ObjectModel.Collection<double>(latitudeIncrement.ToList())
             };
 
-            MohidParameter angleParameter = mohidFile.Parameters.SingleOrDefault(p => p.Name == "GRID_ANGLE");
+            MohidParameter angleParameter = mohidFile.Parameters.SingleOrDefault(p => p.Name.Equals("GRID_ANGLE", StringComparison.InvariantCultureIgnoreCase));
             if (angleParameter != null)
             {
                 grid.AngleDegrees = ParseDoubles(angleParameter.StringValue).First();
@@ -330,7 +330,7 @@ namespace BriraTra.Selnoren.Mohid.Project
                 Columns = ParseIntegers(mohidFile.GetParameterValue("JLB_JUB")).Last()
             };
 
-            MohidParameter gridAngleParameter = mohidFile.Parameters.SingleOrDefault(p => p.Name == "GRID_ANGLE");
+            MohidParameter gridAngleParameter = mohidFile.Parameters.SingleOrDefault(p => p.Name.Equals("GRID_ANGLE", StringComparison.InvariantCultureIgnoreCase));
             double angle = 0;
             if (gridAngleParameter != null)
             {
@@ -409,16 +409,26 @@ namespace BriraTra.Selnoren.Mohid.Project
                 Columns = ParseIntegers(mohidFile.GetParameterValue("JLB_JUB")).Last()
             };
 
-            MohidParameter gridAngleParameter = mohidFile.Parameters.SingleOrDefault(p => p.Name == "GRID_ANGLE");
+            MohidParameter gridAngleParameter = mohidFile.Parameters.SingleOrDefault(p => p.Name.Equals("GRID_ANGLE", StringComparison.InvariantCultureIgnoreCase));
             double usedToUse_Angle = 0;
             if (gridAngleParameter != null)
             {
                 usedToUse_Angle = ParseDoubles(gridAngleParameter.StringValue).First() * Math.PI / 180;
             }
 
-            // The corner array becomes the grid as given; origin and angle are read but do not
-            // change it.
-            usedGrid.Grid = grid;
+            // Each cell centre is the mean of its four corners; origin and angle are read but do
+            // not change it.
+            Location[,] centers = new Location[usedGrid.Rows, usedGrid.Columns];
+            for (int j = 0; j < usedGrid.Rows; j++)
+            {
+                for (int i = 0; i < usedGrid.Columns; i++)
+                {
+                    centers[j, i] = new Location((grid[j, i].Latitude + grid[j + 1, i].Latitude + grid[j, i + 1].Latitude + grid[j + 1, i + 1].Latitude) / 4,
+                        (grid[j, i].Longitude + grid[j + 1, i].Longitude + grid[j, i + 1].Longitude + grid[j + 1, i + 1].Longitude) / 4);
+                }
+            }
+
+            usedGrid.Grid = centers;
 
             FillCellTypeSpatialData(mohidFile, usedGrid);
 
@@ -655,9 +665,8 @@ namespace BriraTra.Selnoren.Mohid.Project
             /// <returns>true if a parameter by the given name exists, false otherwise.</returns>
             public bool ContainsParameter(string name)
             {
-                // Name lookup here is case-sensitive, while GetParameterValue ignores case, so the
-                // two can disagree on a name like "dx".
-                return this.parameters.Any(s => s.Name == name);
+                // Name lookup ignores case, as GetParameterValue does.
+                return this.parameters.Any(s => s.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
             }
 
             /// <summary>

@@ -46,8 +46,8 @@ namespace BriraTra.Selnoren.Mohid.Project
 
             double seconds = double.Parse(parts[5], CultureInfo.InvariantCulture);
             int wholeSeconds = Convert.ToInt32(Math.Floor(seconds));
-            // Milliseconds are rounded from the fraction; a value like 59.9996 rounds to 1000 ms
-            // and the DateTime constructor throws.
+            // Milliseconds are rounded from the fraction and added after construction, so a value
+            // like 59.9996 rounds up to the next second.
             int decimalMilliseconds = Convert.ToInt32((seconds - wholeSeconds) * 1000);
 
             // The result is always marked UTC, while ToMohidTime writes the fields without looking
@@ -59,8 +59,8 @@ namespace BriraTra.Selnoren.Mohid.Project
                 int.Parse(parts[3], CultureInfo.InvariantCulture),
                 int.Parse(parts[4], CultureInfo.InvariantCulture),
                 wholeSeconds,
-                decimalMilliseconds,
-                DateTimeKind.Utc);
+                0,
+                DateTimeKind.Utc).AddMilliseconds(decimalMilliseconds);
         }
     }
 }

@@ -121,6 +121,7 @@ namespace BriraTra.Selnoren.Mohid.Project
                 // the property tags.
                 section = new MohidDataFileSection(name, "<beginproperty>", "<endproperty>");
                 section.WriteAttribute("NAME", name);
+                section.NameAttributeValue = name;
 
                 items.Add(section);
             }
@@ -285,7 +286,7 @@ namespace BriraTra.Selnoren.Mohid.Project
 
             // NameAttributeValue is captured once at parse time; later writes to the NAME
             // attribute do not update it, and sections made by the public constructor leave it
-            // null.
+            // null unless GetOrCreateSectionUsingNameValueAttribute sets it.
             var name = newBlock.Attributes.FirstOrDefault(c => c.Name.Equals(@"NAME", StringComparison.OrdinalIgnoreCase));
 
             if (name != null)
@@ -385,10 +386,11 @@ namespace BriraTra.Selnoren.Mohid.Project
 
                         var blockContent = new List<string>();
 
-                        // No bound check here, so a block without its end tag runs past the last
-                        // line and throws IndexOutOfRangeException.
+                        // A block without its end tag is rejected with its start tag's line.
                         while (true)
                         {
+                            if (currentLineIndex == content.Length) throw new InvalidDataException(ProjectResources.InvalidStartBlockTag.FormatCurrentCulture(lineNumberInFile));
+
                             var blockLine = content[currentLineIndex];
 
                             // Only the first line equal to the end tag closes the block, so a
@@ -397,7 +399,8 @@ namespace BriraTra.Selnoren.Mohid.Project
                             {
                                 // Section name is the inner tag text with any begin prefix
                                 // removed, e.g. "<beginproperty>" gives the name "property".
-                                items.Add(CreateNew(inner, startTag, endTag, blockContent.ToArray(), lineNumberInFile));
+                                // The block's content starts on the line after its start tag.
+                                items.Add(CreateNew(inner, startTag, endTag, blockContent.ToArray(), lineNumberInFile + 1));
 
                                 currentLineIndex++;
                                 break;
@@ -417,9 +420,9 @@ namespace BriraTra.Selnoren.Mohid.Project
                         }
                         else
                         {
-                            // Every colon splits, so a value that itself holds a colon gives more
-                            // than two parts and is stored as an empty value.
-                            var parts = line.Split(':');
+                            // Only the first colon splits, so a value that itself holds a colon,
+                            // such as a drive-letter path, is kept whole.
+                            var parts = line.Split(':', 2);
 
                             // Split always yields at least one part, so in practice only an empty
                             // or blank keyword before the colon triggers this.

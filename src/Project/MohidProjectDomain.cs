@@ -101,13 +101,6 @@ namespace BriraTra.Selnoren.Mohid.Project
             this.DomainName = domainName;
             this.NestedLevel = nestedLevel;
 
-            if (parentDomain != null)
-            {
-                // The child adds itself to the parent before its own files are checked, so a child
-                // that fails to load stays listed among the parent's children.
-                parentDomain.children.Add(this);
-            }
-
             // Walks up to the domain with no parent; for the root this is the domain itself.
             this.RootDomain = this;
             while (this.RootDomain.ParentDomain != null)
@@ -130,6 +123,13 @@ namespace BriraTra.Selnoren.Mohid.Project
             // file and expect the mandatory keys to be there.
             this.CkeckNomfichDatFile();
             this.LoadDomain();
+
+            if (parentDomain != null)
+            {
+                // The child adds itself to the parent only once it is loaded, so a child that
+                // fails to load is not listed among the parent's children.
+                parentDomain.children.Add(this);
+            }
         }
         #endregion
 

@@ -45,8 +45,8 @@ namespace BriraTra.Selnoren.Mohid.Project
             var text = new StringBuilder();
             BuildHeader(text, firstDataSampleTime);
             text.AppendLine("<BeginTimeSerie>");
-            // Every sample is written here, with no validity filter.
-            foreach (var dataSample in dataSamples)
+            // Invalid or missing samples are left out, as in the scalar overload.
+            foreach (var dataSample in dataSamples.Where(d => d.IsValidAndNotMissing()))
             {
                 text.AppendLine(String.Format(CultureInfo.InvariantCulture, "{0} {1} {2}",
                     Convert.ToInt32((dataSample.Time - firstDataSampleTime).TotalSeconds), dataSample.Value.X, dataSample.Value.Y));

@@ -37,13 +37,13 @@ namespace BriraTra.Selnoren.Mohid.Tests.Configuration
         }
 
         [Fact]
-        public void ReadsCornersXyAsAnIrregularGrid()
+        public void ReadsCornersXyAsAnIrregularGridOfCellCentres()
         {
             string corners = string.Concat(Enumerable.Range(0, 12).Select(k => $"{-9 + 0.1 * (k % 4)} {38.6 + 0.1 * (k / 4)}\n"));
             var grid = Assert.IsType<IrregularSpatialGrid>(Read(Header + "<BeginCornersXY>\n" + corners + "<EndCornersXY>\n" + Cells));
 
-            Assert.Equal((2, 3, 3, 4), (grid.Rows, grid.Columns, grid.Grid.GetLength(0), grid.Grid.GetLength(1)));
-            Assert.Equal((38.8, -8.7), (Math.Round(grid.Grid[2, 3].Latitude, 10), Math.Round(grid.Grid[2, 3].Longitude, 10)));
+            Assert.Equal((2, 3, 2, 3), (grid.Rows, grid.Columns, grid.Grid.GetLength(0), grid.Grid.GetLength(1)));
+            Assert.Equal((38.75, -8.75), (Math.Round(grid.Grid[1, 2].Latitude, 10), Math.Round(grid.Grid[1, 2].Longitude, 10)));
             Assert.Equal(SpatialCellType.NotValid, grid.CellsType[0, 2]);
         }
 

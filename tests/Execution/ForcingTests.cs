@@ -23,7 +23,8 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             var wind = host.Model.Inputs.WindVelocity.Single();
             wind.DefaultValue = new Vector2D(3, 1);
             var series = new Vector2DTimeSeries { Name = "Wind" };
-            series.SaveDataSamples(Enumerable.Range(0, 21).Select(h => new DataSample<Vector2D>(Start.AddHours(h), new Vector2D(h, -h))), Start);
+            // The sample at hour 5 is missing (NaN) and is left out of the file.
+            series.SaveDataSamples(Enumerable.Range(0, 21).Select(h => new DataSample<Vector2D>(Start.AddHours(h), new Vector2D(h == 5 ? double.NaN : h, -h))), Start);
             wind.Inputs.Add(new ModelMixedInputTimeSeries(ModelInputDataSamplesTypes.Values, series));
 
             var run = host.RunFirst(RunHost.FirstTime, p => p.Options.UserForcingOptions.Wind = forced);
@@ -35,8 +36,8 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             if (forced)
             {
                 var rows = File.ReadLines(file).SkipWhile(l => l != "<BeginTimeSerie>").Skip(1).TakeWhile(l => l != "<EndTimeSerie>").ToList();
-                Assert.Equal(21, rows.Count);
-                Assert.Equal("3600 1 -1", rows[1]);
+                Assert.Equal(20, rows.Count);
+                Assert.Equal(("3600 1 -1", "21600 6 -6"), (rows[1], rows[5]));
                 Assert.Equal("TIMESERIE", section.GetAttribute("FILE_IN_TIME").StringValue);
                 Assert.Equal("../../InputData/wind_velocity.dat", section.GetAttribute("FILENAME").StringValue);
                 Assert.Equal(2, section.GetAttributeValue("DATA_COLUMN_X", 0));

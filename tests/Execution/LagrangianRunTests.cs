@@ -75,6 +75,9 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             using var host = new RunHost();
             var (model, domain) = ImportStandalone(host);
             var task = LagrangianTask(host, model);
+            // Another domain's forcing inputs do not reach this domain.
+            model.LangragianEulerianInputs.Add(new MohidLangragianEulerianInputs { Domain = new MohidDomain { Name = "Other" }, Inputs = new MohidOffshoreInputs() });
+            model.LangragianEulerianInputs.Last().Inputs.Salinity.DefaultValue = 1;
 
             var run = host.RunFirst(task, model, RunHost.FirstTime);
 
@@ -92,7 +95,17 @@ namespace BriraTra.Selnoren.Mohid.Tests.Execution
             var particles = Series(host, domain, MohidVariableType.NumberOfParticules, MohidResultType.Lagrangian).DataSamples.Last().Value.Values;
             Assert.True(particles[2, 2] > 0);
             Assert.Equal(0, particles[3, 4]);
+            Assert.Equal(36, Salinity(run));
+
+            // A model without Eulerian forcing inputs keeps the template's water properties.
+            model.LangragianEulerianInputs = null;
+            var withoutInputs = host.RunFirst(task, model, RunHost.FirstTime);
+            Assert.True(withoutInputs.Success, withoutInputs.Errors);
+            Assert.Equal(35.5, Salinity(withoutInputs));
         }
+
+        private static double Salinity(MohidModelExecution run) =>
+            new MohidDataFile(Path.Combine(run.RunDirectory, "Plume", "data", "WaterProperties_1.dat")).Root.GetSectionUsingNameValueAttribute("salinity").GetAttributeValue("DEFAULTVALUE", 0d);
 
         /// <summary>Registers the tasks of the saved models as the platform starts them; returns the model's Lagrangian task.</summary>
         private static ITaskWithUserOptions LagrangianTask(RunHost host, MohidModel model)

@@ -1,3 +1,4 @@
+using System.Runtime.Serialization;
 using OndeoSystems.Em2s.TimeSeries;
 using Xunit;
 
@@ -20,6 +21,19 @@ namespace BriraTra.Selnoren.Mohid.Tests.Module
             host.Store.SaveChanges();
 
             Assert.All(host.Domains, d => Assert.Equal(["Velocity"], host.Store.GetChildren<TimeSeriesBase>(d).Select(s => s.Name)));
+        }
+
+        [Fact]
+        public void WaterPropertiesReadBackThroughTheirDataContractKeepTheirVariables()
+        {
+            var serializer = new DataContractSerializer(typeof(MohidWaterProperties));
+            using var stream = new MemoryStream();
+            serializer.WriteObject(stream, new MohidWaterProperties());
+            stream.Position = 0;
+
+            var reloaded = (MohidWaterProperties)serializer.ReadObject(stream)!;
+
+            Assert.Equal(("fecal coliforms", false, true), (reloaded.FecalColiforms.MohidName, reloaded.FecalColiforms.IsT90, reloaded.T90FecalColiforms.IsT90));
         }
     }
 }

@@ -24,6 +24,7 @@ namespace BriraTra.Selnoren.Mohid.Tests.Project
                 "START                     : 2024 3 1 0 0 0",
                 "END                       : 2024  3  2  0  0  0",
                 "DT                        : 60.",
+                "FILENAME                  : C:\\data\\Level1.hdf5",
                 "OUTPUT_TIME               : 0. 3600.",
                 "CONTINUOUS                : 0",
                 "KEYWORD_ALONE",
@@ -68,22 +69,45 @@ namespace BriraTra.Selnoren.Mohid.Tests.Project
             var expected = original.ToArray();
             expected[1] = "START                     : 2024 3 5 6 30 15.25";
             expected[3] = "DT                        : 30";
-            expected[4] = "OUTPUT_TIME               : 0 1800.5";
-            expected[5] = "CONTINUOUS                : 1";
-            expected[18] = "DEFAULTVALUE              : 12.25";
-            expected[21] = "WAVES_FUNCTION            : 1";
+            expected[5] = "OUTPUT_TIME               : 0 1800.5";
+            expected[6] = "CONTINUOUS                : 1";
+            expected[19] = "DEFAULTVALUE              : 12.25";
+            expected[22] = "WAVES_FUNCTION            : 1";
             expected = expected.Append("NEW_KEYWORD : 1 2").ToArray();
             Assert.Equal(expected, File.ReadAllLines(fileName, System.Text.Encoding.Latin1));
 
             var reread = new MohidDataFile(fileName).Root;
             Assert.Equal(start, reread.GetAttributeValue("START", DateTime.MinValue));
             Assert.Equal(30d, reread.GetAttribute("DT").GetDoubleValue());
+            Assert.Equal(@"C:\data\Level1.hdf5", reread.GetAttribute("FILENAME").StringValue);
             Assert.Equal("0 1800.5", reread.GetAttributeValue("OUTPUT_TIME", string.Empty));
             Assert.True(reread.GetAttribute("CONTINUOUS").GetBooleanValue());
             Assert.Equal("1 2", reread.GetAttribute("NEW_KEYWORD").StringValue);
             Assert.Equal(12.25, reread.GetSectionUsingNameValueAttribute("temperature").GetAttributeValue("DEFAULTVALUE", 0d));
             Assert.Equal(36d, reread.GetSectionUsingNameValueAttribute("salinity").GetAttributeValue("DEFAULTVALUE", 0d));
             Assert.True(reread.GetSection("rugosity").GetAttributeValue("WAVES_FUNCTION", false));
+        }
+
+        [Fact]
+        public void PropertySectionCreatedByNameIsFoundByThatNameAfterwards()
+        {
+            var dataFile = new MohidDataFile(Path.Combine(folder, "WaterProperties_1.dat"), true);
+
+            var created = dataFile.Root.GetOrCreateSectionUsingNameValueAttribute("salinity");
+
+            Assert.Same(created, dataFile.Root.GetOrCreateSectionUsingNameValueAttribute("salinity"));
+            Assert.Same(created, dataFile.Root.GetSectionUsingNameValueAttribute("salinity"));
+            Assert.Single(dataFile.Root.Sections);
+        }
+
+        [Fact]
+        public void SubdomainThatFailsToLoadIsNotListedUnderItsParent()
+        {
+            var project = new MohidProject(TestHost.SampleProject, MohidModelType.Eulerian);
+
+            Assert.Throws<NotSupportedException>(() => project.RootDomain.CreateSubDomain("Missing"));
+
+            Assert.Equal(["Level1", "Level2"], project.AllDomains.Select(d => d.DomainName));
         }
 
         [Fact]

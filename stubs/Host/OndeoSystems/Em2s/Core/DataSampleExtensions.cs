@@ -8,5 +8,8 @@ namespace OndeoSystems.Em2s.Core
     {
         /// <summary>True when the sample holds a number (not NaN).</summary>
         public static bool IsValidAndNotMissing(this DataSample<double> sample) => !double.IsNaN(sample.Value);
+
+        /// <summary>True when both components hold a number (not NaN).</summary>
+        public static bool IsValidAndNotMissing(this DataSample<Vector2D> sample) => !double.IsNaN(sample.Value.X) && !double.IsNaN(sample.Value.Y);
     }
 }
