@@ -76,14 +76,14 @@ namespace BriraTra.Selnoren.Mohid.Project
                 // throw in GetIntervalValues.
                 double[] xVals = GetIntervalValues(iXX);
                 double[] yVals = GetIntervalValues(iYY);
-                int[] IJlb = ParseIntegers(mohidFile.GetParameterValue("ILB_IUB"));
-                int[] JJb = ParseIntegers(mohidFile.GetParameterValue("JLB_JUB"));
+                int[] iBounds = ParseIntegers(mohidFile.GetParameterValue("ILB_IUB"));
+                int[] jBounds = ParseIntegers(mohidFile.GetParameterValue("JLB_JUB"));
 
                 // The step estimate divides the last XX coordinate by the column count from
                 // JLB_JUB, which assumes XX starts at zero; with XX = 0 10 20 and 2 columns,
                 // xDelta is 10.
-                var xDelta = iXX.Last() / JJb[1];
-                var yDelta = iYY.Last() / IJlb[1];
+                var xDelta = iXX.Last() / jBounds[1];
+                var yDelta = iYY.Last() / iBounds[1];
                 // Deviation is the summed absolute gap between each interval and the estimated
                 // step, so small errors in many intervals add up toward the 0.001 limit.
                 var xDevi = xVals.Sum(x => Math.Abs(x - xDelta));
@@ -102,18 +102,18 @@ namespace BriraTra.Selnoren.Mohid.Project
             else if (mohidFile.ContainsSection("CornersXY"))
             {
                 Location[] corners = mohidFile.GetSection("CornersXY").GetArrayOfLocation();
-                int[] IJlb = ParseIntegers(mohidFile.GetParameterValue("ILB_IUB"));
-                int[] JJb = ParseIntegers(mohidFile.GetParameterValue("JLB_JUB"));
+                int[] iBounds = ParseIntegers(mohidFile.GetParameterValue("ILB_IUB"));
+                int[] jBounds = ParseIntegers(mohidFile.GetParameterValue("JLB_JUB"));
 
                 // Check if enough corners for a curvilinear grid
-                if (corners.Length != (((IJlb.Last() + 1) * (JJb.Last() + 1))))
+                if (corners.Length != (((iBounds.Last() + 1) * (jBounds.Last() + 1))))
                 {
                     throw new NotSupportedException(ProjectResources.GridImportCurvilinearGridUnsupported);
                 }
 
                 // Corners are laid out row by row, with columns varying fastest, matching the read
                 // order of the CornersXY section.
-                Location[,] cornerGrid = ConvertArrayOfLocationTo2DArray(corners, IJlb.Last() + 1, JJb.Last() + 1);
+                Location[,] cornerGrid = ConvertArrayOfLocationTo2DArray(corners, iBounds.Last() + 1, jBounds.Last() + 1);
 
                 // Create curvilinear grid
                 return CreateIrregularSpatialGridFromCorners(mohidFile, cornerGrid);
@@ -138,29 +138,29 @@ namespace BriraTra.Selnoren.Mohid.Project
             using (StreamReader fileStream = new StreamReader(fileName, Encoding.UTF8))
             {
                 int lineCount = 0;
-                MohidSection iCurrentSection = null;
+                MohidSection currentSection = null;
 
                 while (!fileStream.EndOfStream)
                 {
                     lineCount++;
-                    string cLine = fileStream.ReadLine().Trim();
+                    string line = fileStream.ReadLine().Trim();
 
-                    if (!string.IsNullOrWhiteSpace(cLine))
+                    if (!string.IsNullOrWhiteSpace(line))
                     {
                         // Any trimmed line beginning with '<' is a tag; inside a section it must
                         // close that section, so nested sections are not supported.
-                        if (cLine[0] == '<')
+                        if (line[0] == '<')
                         {
                             // Start or end of an MhIDataSection
-                            if (iCurrentSection == null)
+                            if (currentSection == null)
                             {
                                 // Start a new section
-                                if (cLine.Length < 4 || cLine.Last() != '>')
+                                if (line.Length < 4 || line.Last() != '>')
                                 {
                                     throw new InvalidDataException(StringHelper.FormatCurrentCulture(ProjectResources.GridImportInvalidStartBlockTag, lineCount));
                                 }
 
-                                string sectionName = cLine.Substring(1, cLine.Length - 2);
+                                string sectionName = line.Substring(1, line.Length - 2);
                                 // Stripping the "Begin" prefix makes "<BeginXX>" and "<XX>" open
                                 // the same section name, which the end tags then repeat.
                                 if (sectionName.StartsWith("Begin", StringComparison.InvariantCulture))
@@ -169,31 +169,31 @@ namespace BriraTra.Selnoren.Mohid.Project
                                     sectionName = sectionName.Substring(5, sectionName.Length - 5);
                                 }
 
-                                iCurrentSection = new MohidSection(sectionName);
+                                currentSection = new MohidSection(sectionName);
                             }
                             else
                             {
                                 // Either finish the ongoing section
-                                string expectedEndTag1 = string.Format(CultureInfo.InvariantCulture, "<\\{0}>", iCurrentSection.Name);
-                                string expectedEndTag2 = string.Format(CultureInfo.InvariantCulture, "<End{0}>", iCurrentSection.Name);
+                                string expectedEndTag1 = string.Format(CultureInfo.InvariantCulture, "<\\{0}>", currentSection.Name);
+                                string expectedEndTag2 = string.Format(CultureInfo.InvariantCulture, "<End{0}>", currentSection.Name);
                                 // Both "<\Name>" and "<EndName>" close a section; any other tag
                                 // while a section is open throws with the line number.
-                                if (cLine != expectedEndTag1 && cLine != expectedEndTag2)
+                                if (line != expectedEndTag1 && line != expectedEndTag2)
                                 {
                                     throw new InvalidDataException(StringHelper.FormatCurrentCulture(ProjectResources.GridImportInvalidEndBlockTag, lineCount));
                                 }
 
                                 // Register section
-                                mohidFile.AddSection(iCurrentSection);
-                                iCurrentSection = null;
+                                mohidFile.AddSection(currentSection);
+                                currentSection = null;
                             }
                         }
                         else
                         {
-                            if (iCurrentSection == null)
+                            if (currentSection == null)
                             {
                                 // Parameter entry
-                                string[] splitLine = cLine.Split(':');
+                                string[] splitLine = line.Split(':');
                                 // A parameter line must contain exactly one colon with text on
                                 // both sides, so values that themselves contain a colon are
                                 // rejected.
@@ -207,7 +207,7 @@ namespace BriraTra.Selnoren.Mohid.Project
                             else
                             {
                                 // Section entry
-                                iCurrentSection.AppendLineData(cLine);
+                                currentSection.AppendLineData(line);
                             }
                         }
                     }
@@ -215,9 +215,9 @@ namespace BriraTra.Selnoren.Mohid.Project
 
                 // A file that ends while a section is still open is rejected instead of dropping
                 // the partial section.
-                if (iCurrentSection != null)
+                if (currentSection != null)
                 {
-                    throw new InvalidDataException(StringHelper.FormatCurrentCulture(ProjectResources.GridImportMissingEndBlock, iCurrentSection.Name));
+                    throw new InvalidDataException(StringHelper.FormatCurrentCulture(ProjectResources.GridImportMissingEndBlock, currentSection.Name));
                 }
             }
 
@@ -230,16 +230,16 @@ namespace BriraTra.Selnoren.Mohid.Project
         /// <param name="mohidFile">The mohid file.</param>
         private static void CheckGridParameters(MohidFileContent mohidFile)
         {
-            int[] IJlbParam = ParseIntegers(mohidFile.GetParameterValue("ILB_IUB"));
+            int[] iBounds = ParseIntegers(mohidFile.GetParameterValue("ILB_IUB"));
             // Lower bounds must be exactly 1 and the upper bound at least 1, so the upper bound
             // equals the row or column count.
-            if (IJlbParam.Length != 2 || IJlbParam[0] != 1 || IJlbParam[1] < IJlbParam[0])
+            if (iBounds.Length != 2 || iBounds[0] != 1 || iBounds[1] < iBounds[0])
             {
                 throw new InvalidDataException(StringHelper.FormatCurrentCulture(ProjectResources.GridImportInvalidParameter, "ILB_IUB"));
             }
 
-            int[] JJlbParam = ParseIntegers(mohidFile.GetParameterValue("JLB_JUB"));
-            if (JJlbParam.Length != 2 || JJlbParam[0] != 1 || JJlbParam[1] < JJlbParam[0])
+            int[] jBounds = ParseIntegers(mohidFile.GetParameterValue("JLB_JUB"));
+            if (jBounds.Length != 2 || jBounds[0] != 1 || jBounds[1] < jBounds[0])
             {
                 throw new InvalidDataException(StringHelper.FormatCurrentCulture(ProjectResources.GridImportInvalidParameter, "JLB_JUB"));
             }
@@ -398,41 +398,41 @@ namespace BriraTra.Selnoren.Mohid.Project
             return grid;
         }
 
-        private static SpatialGrid CreateIrregularSpatialGridFromCorners(MohidFileContent mohidFile, Location[,] grid)
+        private static SpatialGrid CreateIrregularSpatialGridFromCorners(MohidFileContent mohidFile, Location[,] corners)
         {
             double[] origin = ParseDoubles(mohidFile.GetParameterValue("ORIGIN"));
-            double usedToUse_OriginX = origin[0];
-            double usedToUse_OriginY = origin[1];
-            IrregularSpatialGrid usedGrid = new IrregularSpatialGrid()
+            double originX = origin[0];
+            double originY = origin[1];
+            IrregularSpatialGrid grid = new IrregularSpatialGrid()
             {
                 Rows = ParseIntegers(mohidFile.GetParameterValue("ILB_IUB")).Last(),
                 Columns = ParseIntegers(mohidFile.GetParameterValue("JLB_JUB")).Last()
             };
 
             MohidParameter gridAngleParameter = mohidFile.Parameters.SingleOrDefault(p => p.Name.Equals("GRID_ANGLE", StringComparison.InvariantCultureIgnoreCase));
-            double usedToUse_Angle = 0;
+            double angle = 0;
             if (gridAngleParameter != null)
             {
-                usedToUse_Angle = ParseDoubles(gridAngleParameter.StringValue).First() * Math.PI / 180;
+                angle = ParseDoubles(gridAngleParameter.StringValue).First() * Math.PI / 180;
             }
 
             // Each cell centre is the mean of its four corners; origin and angle are read but do
             // not change it.
-            Location[,] centers = new Location[usedGrid.Rows, usedGrid.Columns];
-            for (int j = 0; j < usedGrid.Rows; j++)
+            Location[,] centers = new Location[grid.Rows, grid.Columns];
+            for (int j = 0; j < grid.Rows; j++)
             {
-                for (int i = 0; i < usedGrid.Columns; i++)
+                for (int i = 0; i < grid.Columns; i++)
                 {
-                    centers[j, i] = new Location((grid[j, i].Latitude + grid[j + 1, i].Latitude + grid[j, i + 1].Latitude + grid[j + 1, i + 1].Latitude) / 4,
-                        (grid[j, i].Longitude + grid[j + 1, i].Longitude + grid[j, i + 1].Longitude + grid[j + 1, i + 1].Longitude) / 4);
+                    centers[j, i] = new Location((corners[j, i].Latitude + corners[j + 1, i].Latitude + corners[j, i + 1].Latitude + corners[j + 1, i + 1].Latitude) / 4,
+                        (corners[j, i].Longitude + corners[j + 1, i].Longitude + corners[j, i + 1].Longitude + corners[j + 1, i + 1].Longitude) / 4);
                 }
             }
 
-            usedGrid.Grid = centers;
+            grid.Grid = centers;
 
-            FillCellTypeSpatialData(mohidFile, usedGrid);
+            FillCellTypeSpatialData(mohidFile, grid);
 
-            return usedGrid;
+            return grid;
         }
 
         private static void FillCellTypeSpatialData(MohidFileContent mohidFile, SpatialGrid spatialGrid)
@@ -488,11 +488,11 @@ namespace BriraTra.Selnoren.Mohid.Project
             // Values are separated only by spaces; tabs or commas inside a value make double.Parse
             // throw.
             var splitStrings = stringValue.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var cString in splitStrings)
+            foreach (var value in splitStrings)
             {
-                if (!string.IsNullOrWhiteSpace(cString))
+                if (!string.IsNullOrWhiteSpace(value))
                 {
-                    result.Add(double.Parse(cString, CultureInfo.InvariantCulture));
+                    result.Add(double.Parse(value, CultureInfo.InvariantCulture));
                 }
             }
 
@@ -509,18 +509,18 @@ namespace BriraTra.Selnoren.Mohid.Project
             var result = new List<int>();
 
             var splitStrings = stringValue.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var cString in splitStrings)
+            foreach (var value in splitStrings)
             {
-                if (!string.IsNullOrWhiteSpace(cString))
+                if (!string.IsNullOrWhiteSpace(value))
                 {
                     // There might be incompatibilities in the floating point values, so we round them
-                    if (cString.Contains(".0000"))
+                    if (value.Contains(".0000"))
                     {
-                        result.Add(Convert.ToInt32(double.Parse(cString, CultureInfo.InvariantCulture)));
+                        result.Add(Convert.ToInt32(double.Parse(value, CultureInfo.InvariantCulture)));
                     }
                     else
                     {
-                        result.Add(int.Parse(cString, CultureInfo.InvariantCulture));
+                        result.Add(int.Parse(value, CultureInfo.InvariantCulture));
                     }
                 }
             }
@@ -751,11 +751,11 @@ namespace BriraTra.Selnoren.Mohid.Project
             public double[] Get1DArrayOfDouble()
             {
                 var result = new List<double>();
-                foreach (var cString in this.data)
+                foreach (var value in this.data)
                 {
                     // Each data line must hold exactly one number; a line with several values
                     // throws here.
-                    result.Add(double.Parse(cString, CultureInfo.InvariantCulture));
+                    result.Add(double.Parse(value, CultureInfo.InvariantCulture));
                 }
 
                 return result.ToArray();
@@ -770,12 +770,12 @@ namespace BriraTra.Selnoren.Mohid.Project
             {
                 var result = new List<Location>();
 
-                foreach (string cSTring in this.data)
+                foreach (string line in this.data)
                 {
-                    var nums = ParseDoubles(cSTring);
+                    var nums = ParseDoubles(line);
                     if (nums.Length != 2)
                     {
-                        throw new NotSupportedException(StringHelper.FormatCurrentCulture(ProjectResources.GridImportMismatchedLocation, cSTring));
+                        throw new NotSupportedException(StringHelper.FormatCurrentCulture(ProjectResources.GridImportMismatchedLocation, line));
                     }
 
                     // File lines list x then y, while Location takes latitude first, hence the

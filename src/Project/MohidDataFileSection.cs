@@ -287,11 +287,11 @@ namespace BriraTra.Selnoren.Mohid.Project
             // NameAttributeValue is captured once at parse time; later writes to the NAME
             // attribute do not update it, and sections made by the public constructor leave it
             // null unless GetOrCreateSectionUsingNameValueAttribute sets it.
-            var name = newBlock.Attributes.FirstOrDefault(c => c.Name.Equals(@"NAME", StringComparison.OrdinalIgnoreCase));
+            var nameAttribute = newBlock.Attributes.FirstOrDefault(c => c.Name.Equals(@"NAME", StringComparison.OrdinalIgnoreCase));
 
-            if (name != null)
+            if (nameAttribute != null)
             {
-                newBlock.NameAttributeValue = name.StringValue;
+                newBlock.NameAttributeValue = nameAttribute.StringValue;
             }
 
             return newBlock;

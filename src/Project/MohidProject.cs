@@ -228,9 +228,9 @@ namespace BriraTra.Selnoren.Mohid.Project
             {
                 //get all domains for current level
                 var levelDomains = treeDatLines.Where(s => s.Count(c => c == '+') == level);
-                foreach (var domain in levelDomains)
+                foreach (var levelDefinition in levelDomains)
                 {
-                    this.ProcessDomain(treeDatFileName, loadedDomainsByRelativePath, level, domain);
+                    this.ProcessDomain(treeDatFileName, loadedDomainsByRelativePath, level, levelDefinition);
                 }
             }
         }

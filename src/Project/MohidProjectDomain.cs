@@ -305,12 +305,11 @@ namespace BriraTra.Selnoren.Mohid.Project
 
         private void CkeckNomfichDatFile()
         {
-            string exePath = this.MohidProjectFilePath;
-            string dataPath = this.ExeDirectory;
+            string nomfichDatPath = this.MohidProjectFilePath;
 
             try
             {
-                var dataFile = new MohidDataFile(exePath);
+                var dataFile = new MohidDataFile(nomfichDatPath);
                 var nomfichdatParams = new List<string>(this.mandatoryNomFichParameters);
 
                 // ToDictionary throws on a repeated key name, which surfaces as a read error for
@@ -347,7 +346,7 @@ namespace BriraTra.Selnoren.Mohid.Project
             {
                 // Any failure, including the more specific messages above, is wrapped so the
                 // caller always sees the Nomfich.dat path as the outer message.
-                throw new NotSupportedException(StringHelper.FormatCurrentCulture(ProjectResources.ErrorReadingFile, exePath), e);
+                throw new NotSupportedException(StringHelper.FormatCurrentCulture(ProjectResources.ErrorReadingFile, nomfichDatPath), e);
             }
         }
 

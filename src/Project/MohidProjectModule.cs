@@ -158,15 +158,15 @@ namespace BriraTra.Selnoren.Mohid.Project
                         // ASSIMILA_INI = ../data/assimila_ini.dat
                         if (mohidDataFile.Root.GetAttribute(this.InitialKeyword) != null)
                         {
-                            var inputInitialRelative = mohidDataFile.Root.GetAttribute(this.InitialKeyword).StringValue;
-                            this.InitialFileName = this.GetAbsolutePathToRootExecutionFolder(inputInitialRelative);
+                            var initialFileRelative = mohidDataFile.Root.GetAttribute(this.InitialKeyword).StringValue;
+                            this.InitialFileName = this.GetAbsolutePathToRootExecutionFolder(initialFileRelative);
                         }
 
                         // ASSIMILA_FIN = ../res/assimila_fin.dat
                         if (mohidDataFile.Root.GetAttribute(this.FinalKeyword) != null)
                         {
-                            var inputInitialRelative = mohidDataFile.Root.GetAttribute(this.FinalKeyword).StringValue;
-                            this.FinalFileName = this.GetAbsolutePathToRootExecutionFolder(inputInitialRelative);
+                            var finalFileRelative = mohidDataFile.Root.GetAttribute(this.FinalKeyword).StringValue;
+                            this.FinalFileName = this.GetAbsolutePathToRootExecutionFolder(finalFileRelative);
                         }
                     }
                 }
