@@ -649,11 +649,11 @@ namespace BriraTra.Selnoren.Mohid.Configuration
 
             // The zip is written to the working directory, not inside the model directory, so the
             // archive does not include itself.
-            var fileContentToExport = Path.Combine(this.context.WorkingDirectory, "Model.zip");
-            ZipHelper.ZipDirectory(fileContentToExport, this.modelDirectory);
+            var zipFilePath = Path.Combine(this.context.WorkingDirectory, "Model.zip");
+            ZipHelper.ZipDirectory(zipFilePath, this.modelDirectory);
 
-            this.mohidModel.ZippedModel = File.ReadAllBytes(fileContentToExport);
-            File.Delete(fileContentToExport);
+            this.mohidModel.ZippedModel = File.ReadAllBytes(zipFilePath);
+            File.Delete(zipFilePath);
         }
     }
 }

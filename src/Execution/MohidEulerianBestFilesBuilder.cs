@@ -128,9 +128,9 @@ public class MohidEulerianBestFilesBuilder {
 
         // Checked again after the walk, because the loop exits only by break once a run reaching
         // EndTime has been added.
-        var maxToSecondTime = result.Select(r => r.ForecastTime + r.Forecast).OrderBy(d => d).Last();
+        var latestEndTime = result.Select(r => r.ForecastTime + r.Forecast).OrderBy(d => d).Last();
 
-        if (maxToSecondTime < EndTime) {
+        if (latestEndTime < EndTime) {
             throw new NotSupportedException(ExecutionResources.NotEnoughtEulerianRuns);
         }
 
@@ -333,13 +333,11 @@ public class MohidEulerianBestFilesBuilder {
         public DateTime[] GetTimes() {
             // Empty if no variable was stored, such as when every property of a domain is
             // inactive.
-            var result = data.Values.FirstOrDefault()?.Select(d => d.Time).Order().ToArray() ?? [];
-            return result;
+            return data.Values.FirstOrDefault()?.Select(d => d.Time).Order().ToArray() ?? [];
         }
 
         public DataSample<SpatialField>[] GetDataSamples(string variableName) {
-            var result = data[variableName].OrderBy(d => d.Time).ToArray();
-            return result;
+            return data[variableName].OrderBy(d => d.Time).ToArray();
         }
     }
 }

@@ -82,8 +82,7 @@ public class MohidHotStartupFiles {
 
     public MohidHotStartupFile GetFile(string domainPath, MohidHotStartupFileType fileType) {
         // Throws unless exactly one file matches the domain path and type.
-        var result = files.Single(f => f.DomainPath == domainPath && f.FileType == fileType);
-        return result;
+        return files.Single(f => f.DomainPath == domainPath && f.FileType == fileType);
     }
 
     private void AddFile(MohidProjectDomain domain, MohidHotStartupFileType fileType, string timePartName, string extension) {

@@ -92,7 +92,7 @@ namespace BriraTra.Selnoren.Mohid.Execution
 
             // The weights 5, 100 and 5 make the remote execution dominate the overall progress.
             var preparation = context.Progress.CreateSubTask(ExecutionResources.Initialization, 5);
-            var consolidation = context.Progress.CreateSubTask(ExecutionResources.Execute, 100);
+            var execution = context.Progress.CreateSubTask(ExecutionResources.Execute, 100);
             var saving = context.Progress.CreateSubTask(ExecutionResources.Saving, 5);
 
             this.PrepareInputFiles(preparation);
@@ -105,9 +105,9 @@ namespace BriraTra.Selnoren.Mohid.Execution
 
             // A false result means the job was left running on shutdown; then nothing is saved and
             // the execution is not ended, so a later start can reattach to it.
-            if (this.Execute(consolidation))
+            if (this.Execute(execution))
             {
-                consolidation.ReportEnd();
+                execution.ReportEnd();
 
                 context.CancellationToken.ThrowIfCancellationRequested();
 
@@ -139,16 +139,16 @@ namespace BriraTra.Selnoren.Mohid.Execution
                                                                                this.modelExecution.ExecutionMachine));
 
                 var preparation =
-                    context.Progress.CreateSubTask(ExecutionResources.ReattachToExistingJob, 05);
-                var consolidation = context.Progress.CreateSubTask(ExecutionResources.Execute, 100);
-                var saving = context.Progress.CreateSubTask(ExecutionResources.Saving, 05);
+                    context.Progress.CreateSubTask(ExecutionResources.ReattachToExistingJob, 5);
+                var execution = context.Progress.CreateSubTask(ExecutionResources.Execute, 100);
+                var saving = context.Progress.CreateSubTask(ExecutionResources.Saving, 5);
 
                 preparation.ReportProgress(0);
                 preparation.ReportEnd();
 
-                if (this.ReattachToRemoteProcess(consolidation))
+                if (this.ReattachToRemoteProcess(execution))
                 {
-                    consolidation.ReportEnd();
+                    execution.ReportEnd();
 
                     context.CancellationToken.ThrowIfCancellationRequested();
 

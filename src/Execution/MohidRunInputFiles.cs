@@ -184,10 +184,10 @@ namespace BriraTra.Selnoren.Mohid.Execution
 
                 // The zip is written into the cache folder, extracted there and then deleted, so
                 // it never reaches the run directory.
-                var temporalFileName = Path.Combine(mohidLocalModelPath, "Model.zip");
-                File.WriteAllBytes(temporalFileName, this.model.ZippedModel);
-                ZipHelper.UnZipFile(temporalFileName, mohidLocalModelPath);
-                File.Delete(temporalFileName);
+                var zipFileName = Path.Combine(mohidLocalModelPath, "Model.zip");
+                File.WriteAllBytes(zipFileName, this.model.ZippedModel);
+                ZipHelper.UnZipFile(zipFileName, mohidLocalModelPath);
+                File.Delete(zipFileName);
             }
 
             // Only files inside subdirectories are copied. Files lying directly in the cache root
@@ -694,8 +694,8 @@ namespace BriraTra.Selnoren.Mohid.Execution
 
         private void TraceWriteFile(string fullPath)
         {
-            var relativeFullPath = startInfo.RunDirectory.GetRelativePathTo(fullPath);
-            TraceSource.TraceVerbose(StringHelper.FormatCurrentCulture(ExecutionResources.WriteFile, relativeFullPath));
+            var relativePath = startInfo.RunDirectory.GetRelativePathTo(fullPath);
+            TraceSource.TraceVerbose(StringHelper.FormatCurrentCulture(ExecutionResources.WriteFile, relativePath));
         }
 
         /// <summary>
@@ -1347,8 +1347,8 @@ namespace BriraTra.Selnoren.Mohid.Execution
                 // discharge appears once.
                 rootSection.Sections.Where(s => s.Name == "Origin_Clone").ToList().ForEach(s => rootSection.RemoveSection(s));
 
-                var dischargeMap = this.startInfo.ConfiguredDischarges.OfType<MohidLagrangianDischarge>();
-                foreach (var discharge in dischargeMap)
+                var lagrangianDischarges = this.startInfo.ConfiguredDischarges.OfType<MohidLagrangianDischarge>();
+                foreach (var discharge in lagrangianDischarges)
                 {
                     rootSection.Elements.Add(new MohidDataFileComment(String.Empty));
                     rootSection.Elements.Add(new MohidDataFileComment("!########################################"));

@@ -91,13 +91,12 @@ namespace BriraTra.Selnoren.Mohid.Execution
             }
 
             // Save object
-            string srcFileName = fileName;
             XmlWriterSettings writerSettings = new XmlWriterSettings();
             writerSettings.Indent = true;
             writerSettings.Encoding = Encoding.UTF8;
             // XmlWriter.Create overwrites any existing file; disposing the writer flushes and
             // closes it, so the file is complete only after the using block ends.
-            using (XmlWriter writer = XmlWriter.Create(srcFileName, writerSettings))
+            using (XmlWriter writer = XmlWriter.Create(fileName, writerSettings))
             {
                 serializer.WriteObject(writer, options);
             }                     

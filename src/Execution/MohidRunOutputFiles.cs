@@ -74,7 +74,7 @@ internal class MohidRunOutputFiles
         
         int currentVarOperation = 0;
     
-        var modelType = startInfo.ModelType == MohidModelType.Eulerian ? MohidResultType.Eulerian : MohidResultType.Lagrangian;
+        var resultType = startInfo.ModelType == MohidModelType.Eulerian ? MohidResultType.Eulerian : MohidResultType.Lagrangian;
         
         foreach (var projectDomain in projectsDomains)
         {
@@ -87,7 +87,7 @@ internal class MohidRunOutputFiles
             // with no matching run domain aborts the whole read.
             var domain = startInfo.Domains.Single(d => d.Name == projectDomain.DomainName);
             var spatialTimeSeries = context.EntityStore.Entities.OfType<SpatialTimeSeries>().Where(t => t.Parent == domain && t.Source != null && t.Source is MohidSpatialDataSource).ToList();
-            var timeSeriesSources = spatialTimeSeries.Select(t => (MohidSpatialDataSource)t.Source).Where(s => s.ModelType == modelType).ToList();
+            var timeSeriesSources = spatialTimeSeries.Select(t => (MohidSpatialDataSource)t.Source).Where(s => s.ModelType == resultType).ToList();
 
             var variables = new List<WaterPropertyItem>();
 

@@ -154,7 +154,7 @@ namespace BriraTra.Selnoren.Mohid.Execution
         /// A project counts as valid when it loads; only missing files or invalid data mean
         /// invalid, other errors propagate.
         /// </summary>
-        private bool IsMohidProjectIsValid(string path)
+        private bool IsMohidProjectValid(string path)
         {
             try
             {
@@ -219,7 +219,7 @@ namespace BriraTra.Selnoren.Mohid.Execution
                     var criteria = new ModelExecutionCriteria(model, startInfo.TimeOfForecast.AddDays(-10), startInfo.TimeOfForecast, true);
                     // Ordered by Id so the latest created execution wins.
                     var previosExecution = modelExecutionRepository.GetModelExecution<MohidModelExecution>(criteria).Where(r => r.IsLagrangianRun == IsLagrangian).Where(r => r.ForecastTime - r.Hindcast <= startInfo.StartTime).OrderBy(r => r.Id).LastOrDefault();
-                    if (previosExecution != null && IsMohidProjectIsValid(previosExecution.RunDirectory))
+                    if (previosExecution != null && IsMohidProjectValid(previosExecution.RunDirectory))
                     {
                         previousModelId = previosExecution.Id;
                         previousProject = new MohidProject(previosExecution.RunDirectory, this.runType);
@@ -312,10 +312,10 @@ namespace BriraTra.Selnoren.Mohid.Execution
                     defaultForecastTime = defaultForecastTime.Subtract(runConfiguration.InfluxScheduler.Period.Offset).RoundDate(runConfiguration.InfluxScheduler.Period.TimeSpan);
                     defaultForecastTime = defaultForecastTime.Add(runConfiguration.InfluxScheduler.Period.Offset).RoundDate(TimeSpan.FromHours(1));
                     defaultForecastTime = defaultForecastTime.ToUniversalTime();
-                    DateTime previousDateOTime = defaultForecastTime.AddHours(-model.HindcastOffsetHours);
+                    DateTime windowStartTime = defaultForecastTime.AddHours(-model.HindcastOffsetHours);
                     // If a run with more than 1 h of forecast already exists in this window, this
                     // run only does its hindcast.
-                    if (modelExecutionRepository.GetModelExecution<MohidModelExecution>(new ModelExecutionCriteria(model, previousDateOTime, context.CurrentTime.RoundDate(TimeSpan.FromHours(1)), true)).Where(r => r.IsLagrangianRun == IsLagrangian).Where(r => r.Forecast.TotalHours > 1).LastOrDefault() != null)
+                    if (modelExecutionRepository.GetModelExecution<MohidModelExecution>(new ModelExecutionCriteria(model, windowStartTime, context.CurrentTime.RoundDate(TimeSpan.FromHours(1)), true)).Where(r => r.IsLagrangianRun == IsLagrangian).Where(r => r.Forecast.TotalHours > 1).LastOrDefault() != null)
                     {
                         startInfo.Forecast = TimeSpan.Zero;
                     }

@@ -175,9 +175,9 @@ namespace BriraTra.Selnoren.Mohid.Execution
         {
             // The domain name is appended so that the same input name in different domains gives
             // distinct files.
-            string name2 = domain == null ? name : string.Format("{0}-{1}", name, domain.Name);
+            string nameWithDomain = domain == null ? name : string.Format("{0}-{1}", name, domain.Name);
             // Spaces are replaced after sanitising, so the resulting names contain no blanks.
-            return Path.Combine(dataDirectory, PathHelper.GetValidStringForFileName(name2).Replace(' ', '_'));
+            return Path.Combine(dataDirectory, PathHelper.GetValidStringForFileName(nameWithDomain).Replace(' ', '_'));
         }
 
         private void WriteOffshoreForcingInputs()
@@ -196,13 +196,13 @@ namespace BriraTra.Selnoren.Mohid.Execution
 
         private void WriteLangrangianEulerianInputs()
         {
-            MohidModelLagrangian modelEulerian = (MohidModelLagrangian)model;
+            MohidModelLagrangian lagrangianModel = (MohidModelLagrangian)model;
 
-            if (modelEulerian.LangragianEulerianInputs != null)
+            if (lagrangianModel.LangragianEulerianInputs != null)
             {
-                foreach (MohidLangragianEulerianInputs del in modelEulerian.LangragianEulerianInputs)
+                foreach (MohidLangragianEulerianInputs eulerianInputs in lagrangianModel.LangragianEulerianInputs)
                 {
-                    WriteOffshoreForcingInputVariable("eulerian_forcing_", del.Inputs, del.Domain);
+                    WriteOffshoreForcingInputVariable("eulerian_forcing_", eulerianInputs.Inputs, eulerianInputs.Domain);
                 }
             }
         }
@@ -212,24 +212,24 @@ namespace BriraTra.Selnoren.Mohid.Execution
             foreach (var input in inputs.AllInputs)
             {
                 string variableName = namePrefix + input.Key;
-                var input2 = input.Value;
+                var offshoreInput = input.Value;
 
-                if (input2.TimeSeries != null)
+                if (offshoreInput.TimeSeries != null)
                 {
                     progress.ReportOperation(StringHelper.FormatCurrentCulture(ExecutionResources.WritingData, variableName));
-                    var samples = input2.GetSpatialDataSamples(StartTime, EndTime, DefaultMaximumLookupPeriod, input2.TimeSeries);
+                    var samples = offshoreInput.GetSpatialDataSamples(StartTime, EndTime, DefaultMaximumLookupPeriod, offshoreInput.TimeSeries);
                     // Gridded offshore data is written only when the samples cover the whole run
                     // period. Partial or empty coverage writes no file and only logs a warning. In
                     // that case no file name is stored for this input, and
                     // GetTimeSeriesFileNameBySource would throw for it.
                     if (samples.Length != 0 && samples.First().Time <= StartTime && samples.Last().Time >= EndTime)
                     {
-                        if (input2.GridNodeDepthTimeSeries == null)
+                        if (offshoreInput.GridNodeDepthTimeSeries == null)
                         {
                             throw new InvalidOperationException(MohidResources.InvalidGridNodeDepthTimeSeries);
                         }
 
-                        RectangularSpatialGrid grid = input2.TimeSeries.SpatialGrid as RectangularSpatialGrid;
+                        RectangularSpatialGrid grid = offshoreInput.TimeSeries.SpatialGrid as RectangularSpatialGrid;
                         if (grid == null)
                         {
                             throw new NotSupportedException(ExecutionResources.InvalidSpatialGrid);    
@@ -240,7 +240,7 @@ namespace BriraTra.Selnoren.Mohid.Execution
                         string hdfExtention = ModelType == MohidModelType.StandaloneLagrangian ? ".hdf" : ".hdf5";
                         // The file name is stored before the HDF write. If the write throws, the
                         // name stays registered even though the file may be missing or incomplete.
-                        string fileName = GenerateHdfFileNameAndStore(input2, variableName, domain, hdfExtention);
+                        string fileName = GenerateHdfFileNameAndStore(offshoreInput, variableName, domain, hdfExtention);
 
                         // All HDF access in the process goes through one shared lock. Every writer
                         // here takes the same lock.
@@ -259,9 +259,9 @@ namespace BriraTra.Selnoren.Mohid.Execution
                                 // The depth series must share the forcing samples' timestamps one
                                 // for one. It is fetched with the same period and lookup limit,
                                 // and it is checked below before being appended.
-                                var nodeDepths = input2.GetSpatialDataSamples(StartTime, EndTime, DefaultMaximumLookupPeriod, input2.GridNodeDepthTimeSeries);
+                                var nodeDepths = offshoreInput.GetSpatialDataSamples(StartTime, EndTime, DefaultMaximumLookupPeriod, offshoreInput.GridNodeDepthTimeSeries);
 
-                                string errorMessage = StringHelper.FormatCurrentCulture(MohidResources.MismatchGridNodeDepthData, input2.TimeSeries.Name, input2.GridNodeDepthTimeSeries.Name);
+                                string errorMessage = StringHelper.FormatCurrentCulture(MohidResources.MismatchGridNodeDepthData, offshoreInput.TimeSeries.Name, offshoreInput.GridNodeDepthTimeSeries.Name);
                                 // The count and each timestamp must match exactly, or the run
                                 // stops. A mismatch would put depths against the wrong time steps.
                                 if (samples.Length != nodeDepths.Length)
@@ -284,11 +284,11 @@ namespace BriraTra.Selnoren.Mohid.Execution
                     {
                         if (domain != null)
                         {
-                            TraceSource.TraceWarning("Writing offshore forcing, not enougth data for " + domain.Name + " time series '" + input2.TimeSeries);
+                            TraceSource.TraceWarning("Writing offshore forcing, not enougth data for " + domain.Name + " time series '" + offshoreInput.TimeSeries);
                         }
                         else
                         {
-                            TraceSource.TraceWarning("Writing offshore forcing, not enougth data time series '" + input2.TimeSeries);
+                            TraceSource.TraceWarning("Writing offshore forcing, not enougth data time series '" + offshoreInput.TimeSeries);
                         }
                     }
                 }
