@@ -94,13 +94,13 @@ namespace BriraTra.Selnoren.Mohid
                                           DateTime forecastTime,
                                           TaskProgress waitingTask)
         {
-            var start = DateTime.Now;
-            var targetTime = start + WaitingDelay;
+            var now = DateTime.Now;
+            var targetTime = now + WaitingDelay;
 
             // A zero delay disables the time out
             if (WaitingDelay != TimeSpan.Zero)
             {
-                while (start <= targetTime)
+                while (now <= targetTime)
                 {
                     if (IsDependenciesReached(context, forecastTime))
                     {
@@ -109,14 +109,14 @@ namespace BriraTra.Selnoren.Mohid
 
                     // Progress is the share of the delay already used. For example, 60 s left of a
                     // 240 s delay reports 75.
-                    waitingTask.ReportProgress(100 - (targetTime - start).TotalSeconds * 100 / WaitingDelay.TotalSeconds);
+                    waitingTask.ReportProgress(100 - (targetTime - now).TotalSeconds * 100 / WaitingDelay.TotalSeconds);
 
                     // Cancellation is checked only after each sleep, so it can take up to 5 s to
                     // take effect.
                     Thread.Sleep(waitDelay);
 
                     context.CancellationToken.ThrowIfCancellationRequested();
-                    start = DateTime.Now;
+                    now = DateTime.Now;
                 }
             }
             else

@@ -60,12 +60,12 @@ namespace BriraTra.Selnoren.Mohid
             var configurationSection = configuration.GetSection("Mohid");
             // Get returns null when the "Mohid" section is missing or empty, and the lines that
             // follow would then throw a NullReferenceException.
-            var mohidConfigurator = configurationSection.Get<MohidSettings>();
-            MpiDomainConsolidationExecutable = mohidConfigurator.MpiDomainConsolidationExecutable;
-            RemoteNodeUseSsl = mohidConfigurator.RemoteNodeUseSsl;
-            RemoteNodePort = mohidConfigurator.RemoteNodePort;
-            RemoteNodeUserName = mohidConfigurator.RemoteNodeUserName;
-            RemoteNodePassword = mohidConfigurator.RemoteNodePassword;
+            var mohidSettings = configurationSection.Get<MohidSettings>();
+            MpiDomainConsolidationExecutable = mohidSettings.MpiDomainConsolidationExecutable;
+            RemoteNodeUseSsl = mohidSettings.RemoteNodeUseSsl;
+            RemoteNodePort = mohidSettings.RemoteNodePort;
+            RemoteNodeUserName = mohidSettings.RemoteNodeUserName;
+            RemoteNodePassword = mohidSettings.RemoteNodePassword;
 
             // These libraries must sit in the executing directory; the check below throws
             // FileNotFoundException naming the first one missing, before the bridge is loaded.
@@ -88,7 +88,7 @@ namespace BriraTra.Selnoren.Mohid
             }
 
             // Récupère le fichier de bridge DotNet 
-            var bridgePath = mohidConfigurator.HdfBridge;
+            var bridgePath = mohidSettings.HdfBridge;
             // A relative bridge path is resolved against the executing directory, not the current
             // working directory.
             if (!Path.IsPathRooted(bridgePath))

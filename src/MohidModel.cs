@@ -299,7 +299,7 @@ public abstract class MohidModel : Model, IAssetSynchronizationEntity
         IInfluxEntitySaveChangesContext context,
         MohidDomain domain,
         string name,
-        MohidResultType modelType,
+        MohidResultType resultType,
         MohidVariableType variableType,
         bool create)
     {
@@ -311,7 +311,7 @@ public abstract class MohidModel : Model, IAssetSynchronizationEntity
         SpatialVector2DTimeSeries timeSeries = context.GetChildren<SpatialVector2DTimeSeries>(domain.Id)
                                                       .FirstOrDefault(t => t.Source is MohidSpatialVector2DDataSource source
                                                                      && source.VariableType == variableType
-                                                                     && source.ModelType == modelType);
+                                                                     && source.ModelType == resultType);
 
         if (create)
         {
@@ -322,7 +322,7 @@ public abstract class MohidModel : Model, IAssetSynchronizationEntity
                 {
                     Name = name,
                     Parent = domain,
-                    Source = new MohidSpatialVector2DDataSource { ModelType = modelType, VariableType = variableType },
+                    Source = new MohidSpatialVector2DDataSource { ModelType = resultType, VariableType = variableType },
                     SpatialGrid = domain.Grid
                 };
 

@@ -112,7 +112,7 @@ namespace BriraTra.Selnoren.Mohid
             // Groups are registered after the task loop, so this runs even when no model is
             // present.
             hierarchyGroupProvider.RegisterGroup(
-                LocalizableString.FromResource(typeof(MohidResources), nameof(Mohid)),
+                LocalizableString.FromResource(typeof(MohidResources), nameof(MohidResources.Mohid)),
                 typeof(MohidModel)
             );
         }
@@ -177,17 +177,17 @@ namespace BriraTra.Selnoren.Mohid
 
         private static void RegisterLagrangianTask(ITaskRegistrationService taskRegistrationService, IModelExecutionRepository modelExecutionRepository, MohidModel model, System.Collections.Generic.IList<MohidDomain> mohidDomains, IMohidModelLagrangian mohidModelLagrangian)
         {
-            var frequency = mohidModelLagrangian.LagrangianRunConfiguration;
+            var runConfiguration = mohidModelLagrangian.LagrangianRunConfiguration;
 
             // IsEmbeddedLagragian selects the embedded Lagrangian run; otherwise the classic
             // single run is used.
             var modelType = mohidModelLagrangian.IsEmbeddedLagragian ? MohidModelType.EmbeddedLagrangian : MohidModelType.StandaloneLagrangian;
 
             // Create task.
-            var task = new MohidTask(model, mohidDomains, frequency, modelType, modelExecutionRepository);
+            var task = new MohidTask(model, mohidDomains, runConfiguration, modelType, modelExecutionRepository);
 
             // Create task configuration
-            var taskConfigutaion = new TaskConfiguration(frequency.InfluxScheduler)
+            var taskConfigutaion = new TaskConfiguration(runConfiguration.InfluxScheduler)
             {
                 RunImmediatelyAfterStartup = true,
                 AllowConcurrentExecution = false,
@@ -196,8 +196,8 @@ namespace BriraTra.Selnoren.Mohid
 
             // A continuous schedule adds a second periodic trigger on top of the scheduler's own,
             // and with concurrency disabled the two triggers cannot overlap.
-            if (frequency.ContiniousSchedule.Enable)
-                taskConfigutaion.AppendTrigger(frequency.ContiniousSchedule.Period);
+            if (runConfiguration.ContiniousSchedule.Enable)
+                taskConfigutaion.AppendTrigger(runConfiguration.ContiniousSchedule.Period);
 
             // Register task
             taskRegistrationService.RegisterTask(
@@ -211,23 +211,23 @@ namespace BriraTra.Selnoren.Mohid
         /// </summary>
         private static void RegisterEulerianTask(ITaskRegistrationService taskRegistrationService, IModelExecutionRepository modelExecutionRepository, MohidModel model, System.Collections.Generic.IList<MohidDomain> mohidDomains, IMohidModelEulerian mohidModelEulerian)
         {
-            var frequency = mohidModelEulerian.EulerianRunConfiguration;
+            var runConfiguration = mohidModelEulerian.EulerianRunConfiguration;
 
             var modelType = MohidModelType.Eulerian;
 
             // Create task.
-            var task = new MohidTask(model, mohidDomains, frequency, modelType, modelExecutionRepository);
+            var task = new MohidTask(model, mohidDomains, runConfiguration, modelType, modelExecutionRepository);
 
             // Create task configuration
-            var taskConfigutaion = new TaskConfiguration(frequency.InfluxScheduler)
+            var taskConfigutaion = new TaskConfiguration(runConfiguration.InfluxScheduler)
             {
                 RunImmediatelyAfterStartup = true,
                 AllowConcurrentExecution = false,
                 SkipNonExecutedPeriodicActions = false
             };
 
-            if (frequency.ContiniousSchedule.Enable)
-                taskConfigutaion.AppendTrigger(frequency.ContiniousSchedule.Period);
+            if (runConfiguration.ContiniousSchedule.Enable)
+                taskConfigutaion.AppendTrigger(runConfiguration.ContiniousSchedule.Period);
 
             // Register task
             taskRegistrationService.RegisterTask(

@@ -108,12 +108,12 @@ namespace BriraTra.Selnoren.Mohid
       if (filteredValues.Count == 0 || filteredValues.Last().Time != endTime)
       {
         // Take the first sample at or after endTime
-        var additionalSamplesCorrected = values.FirstOrDefault(v => v.Time >= endTime);
+        var closingSample = values.FirstOrDefault(v => v.Time >= endTime);
         // If nothing lies at or after endTime within the extra 24 hours, the result ends before
         // endTime or is empty.
-        if (additionalSamplesCorrected != null)
+        if (closingSample != null)
         {
-          filteredValues.Add(additionalSamplesCorrected);
+          filteredValues.Add(closingSample);
         }
       }
 
