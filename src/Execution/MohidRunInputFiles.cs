@@ -184,10 +184,10 @@ namespace BriraTra.Selnoren.Mohid.Execution
 
                 // The zip is written into the cache folder, extracted there and then deleted, so
                 // it never reaches the run directory.
-                var zipFileName = Path.Combine(mohidLocalModelPath, "Model.zip");
-                File.WriteAllBytes(zipFileName, this.model.ZippedModel);
-                ZipHelper.UnZipFile(zipFileName, mohidLocalModelPath);
-                File.Delete(zipFileName);
+                var zipFilePath = Path.Combine(mohidLocalModelPath, "Model.zip");
+                File.WriteAllBytes(zipFilePath, this.model.ZippedModel);
+                ZipHelper.UnZipFile(zipFilePath, mohidLocalModelPath);
+                File.Delete(zipFilePath);
             }
 
             // Only files inside subdirectories are copied. Files lying directly in the cache root
